@@ -1,0 +1,98 @@
+namespace RepartosNet {
+    using System;
+    
+    
+    
+    public partial class TramitarReparto {
+        
+        /// <summary>
+        /// Rebuilds the pending-deliveries grid; it stays empty unless at least one user filter is
+        /// set, since all reading happens inside that branch.
+        /// </summary>
+        private void Buscar_Pendientes() {
+            // The action buttons stay locked here; nothing in this method unlocks them, even after
+            // rows are loaded.
+            LockButton(Botmoverlisto, false);
+            LockButton(Botprint, false);
+            LockButton(Botmoverpendiente, false);
+            Clgrid0.ItemsSource = null;
+            int nfiltro = 0;
+            // Pending means proceso = '0'; each entry of GBpr.Filterdat is joined with "and", so
+            // entries must be ready-made filter expressions.
+            string filtro = "proceso = '0'";
+            if (GBpr.Filterdat.Count > 0) {
+                foreach (string filtdat in GBpr.Filterdat) {
+                    filtro = filtro + " and " + filtdat;
+                    nfiltro++;
+                }
+                // The three file handles are separate instances of the same COM class, so the
+                // route and carrier lookups can refilter without disturbing the cursor over the
+                // pending orders.
+                NSNFileControL.NSFile transportis = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                NSNFileControL.NSFile trasdescrip = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                NSNFileControL.NSFile rutdescrip = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                transportis.OpenFile(GB.Direc + @"\repa2" + GB.Comun + @".nsd", GB.Direc);
+                transportis.Filter(filtro);
+                if (transportis.RecordCount > 0) {
+                    transportis.MoveFirst();
+                    int i = 0;
+                    System.Windows.Controls.DataGrid appGrid = new System.Windows.Controls.DataGrid();
+                    System.Data.DataTable dt = new System.Data.DataTable();
+                    appGrid = Clgrid0;
+                    dt.Columns.Add("orden");
+                    dt.Columns.Add("codigo");
+                    dt.Columns.Add("nombre");
+                    dt.Columns.Add("direccion");
+                    dt.Columns.Add("telefonos");
+                    dt.Columns.Add("documento");
+                    dt.Columns.Add("fdoc");
+                    dt.Columns.Add("fentrega");
+                    dt.Columns.Add("hentrega");
+                    dt.Columns.Add("comentario");
+                    dt.Columns.Add("ruta");
+                    dt.Columns.Add("desruta");
+                    dt.Columns.Add("reparto");
+                    dt.Columns.Add("desreparto");
+                    dynamic Util = Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("4CFE81FB-3862-48A4-9B91-269208247499")));
+                    trasdescrip.OpenFile(GB.Direc + @"\trans" + GB.Comun + @".nsd", GB.Direc);
+                    trasdescrip.Filter("");
+                    rutdescrip.OpenFile(GB.Direc + @"\repzo" + GB.Comun + @".nsd", GB.Direc);
+                    rutdescrip.Filter("");
+                    // The loop walks by count, so transportis must not be refiltered inside it; i
+                    // also becomes the 1-based "orden" value shown in the grid.
+                    while (i < transportis.RecordCount) {
+                        i = i + 1;
+                        string rutdes = "";
+                        // The route code is put into the filter unquoted, so it is expected to be
+                        // numeric; with no match the description stays empty.
+                        rutdescrip.Filter("codigo = " + transportis.get_Fields("ruta"));
+                        rutdescrip.MoveFirst();
+                        if (rutdescrip.RecordCount > 0) {
+                            rutdes = rutdescrip.get_Fields("nombre");
+                        }
+                        string repdes = "";
+                        // Unlike the route lookup, no MoveFirst is issued before reading the
+                        // carrier name.
+                        trasdescrip.Filter("codigo = " + transportis.get_Fields("transportista"));
+                        if (trasdescrip.RecordCount > 0) {
+                            repdes = trasdescrip.get_Fields("nombre");
+                        }
+                        // Builds "address,town,province" from trimmed parts, e.g. "Main St
+                        // 4,Lugo,Lugo"; the commas remain even when a part is blank.
+                        string direccion = Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("direccion")) + ",";
+                        string poblacion = direccion + Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("poblacion")) + ",";
+                        string provincia = poblacion + Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("provincia"));
+                        // The document column joins type and number with no separator, e.g. "A"
+                        // and "123" become "A123".
+                        dt.Rows.Add(i, transportis.get_Fields("cuenta cliente"), transportis.get_Fields("nombre cliente"), provincia, Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("telefonos")), transportis.get_Fields("tipo") + transportis.get_Fields("documento"), transportis.get_Fields("fecha documento"), transportis.get_Fields("fecha entrega"), transportis.get_Fields("hora entrega"), transportis.get_Fields("comentario"), transportis.get_Fields("ruta"), rutdes, transportis.get_Fields("transportista"), repdes);
+                        transportis.MoveNext();
+                    }
+                    trasdescrip.CloseDB();
+                    rutdescrip.CloseDB();
+                    appGrid.ItemsSource = System.Data.DataTableExtensions.AsDataView(dt);
+                }
+                transportis.CloseDB();
+            }
+        }
+    }
+}
