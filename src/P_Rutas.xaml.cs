@@ -206,7 +206,7 @@ namespace RepartosNet
             filezonas.OpenFile(GB.Direc + "\\rutaz" + GB.Comun + ".nsd", GB.Direc);
 
 
-            filerutas.Filter("ruta = " + clCodigoRuta.Text);
+            filerutas.Filter("codigo = " + clCodigoRuta.Text);
             int Nreg = -1;
             if (filerutas.RecordCount > 0)
             {

@@ -96,7 +96,7 @@ namespace RepartosNet
             }
 
             //Hago el cambio a los estados/procesos/reparto
-            NSFile rep = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+            NSFile rep = new NSFile();
                rep.OpenFile(GB.Direc + "\\repa2" + GB.Comun + GB.DBformat, GB.Direc);            
 
             foreach (DataRowView itemSelected in Clgrid1.SelectedItems)
@@ -170,7 +170,7 @@ namespace RepartosNet
             foreach (DataRowView NumeroDocu in Clgrid0.SelectedItems)
             {
              string numdoc= NumeroDocu.Row["documento"].ToString();
-             NSFile repalistar = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+             NSFile repalistar = new NSFile();
                 {
                     repalistar.OpenFile(GB.Direc + "\\repa2" + GB.Comun+".nsd", GB.Direc);
                     repalistar.Filter("\\2\\" + numdoc);
@@ -188,7 +188,7 @@ namespace RepartosNet
                             // to "desreparto".
                             NumeroDocu.Row["reparto"] = strtransp;
 
-                            NSFile translistar = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                            NSFile translistar = new NSFile();
                             {
                                 translistar.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                                 translistar.Filter("");
@@ -217,7 +217,7 @@ namespace RepartosNet
                             repalistar.set_Fields("ruta", strruta);
                             NumeroDocu.Row["ruta"] = strruta;
 
-                            NSFile rutalistar = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                            NSFile rutalistar = new NSFile();
                             {
                                 rutalistar.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
                                 rutalistar.Filter("");
@@ -255,10 +255,10 @@ namespace RepartosNet
                         //a la cola del siguiente estado para ello lo pintamos en color red si está incompleto y black si todo ok.
                         DataGridRow rowrecibida;
                         rowrecibida = Clgrid0.ItemContainerGenerator.ContainerFromItem(NumeroDocu) as DataGridRow;
-                        // ContainerFromItem returns null when the row has no generated container.
-                        // This exits the whole method, so the remaining selected rows are neither
-                        // written nor coloured.
-                        if (rowrecibida == null) { repalistar.CloseDB();return; } // Si no localiza ninguna fila terminar
+                        // ContainerFromItem returns null when the row has no generated container
+                        // (scrolled out of view). Its record is already written; the loop goes on
+                        // with the remaining selected rows, and this one is coloured when drawn.
+                        if (rowrecibida == null) { repalistar.CloseDB();continue; } // Si no localiza la fila pasar a la siguiente
                         // These values are not trimmed, so a value of only spaces counts as filled
                         // here but as empty in RevisarAntesDeFinalizar.
                         string ruta= NumeroDocu.Row["ruta"].ToString();string fentre=NumeroDocu.Row["fentrega"].ToString();string repa = NumeroDocu.Row["reparto"].ToString();
@@ -311,7 +311,7 @@ namespace RepartosNet
         /// </summary>
         public void EnviaraCompletados()
         {
-            NSFile rep = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+            NSFile rep = new NSFile();
                 rep.OpenFile(GB.Direc + "\\repa2" + GB.Comun + ".nsd", GB.Direc);
            
             string numdoc;            
@@ -337,8 +337,8 @@ namespace RepartosNet
         /// </summary>
         private async Task BorrarYMandaraFinalizados()
         {
-            NSFile rep = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
-            NSFile repfin = (NSFile)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+            NSFile rep = new NSFile();
+            NSFile repfin = new NSFile();
                 rep.OpenFile(GB.Direc + "\\repa2" + GB.Comun + GB.DBformat, GB.Direc);
                 repfin.OpenFile(GB.Direc + "\\repaf" + GB.Comun + GB.DBformat, GB.Direc);
             

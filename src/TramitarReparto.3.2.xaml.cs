@@ -8,10 +8,8 @@ using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Ink;
 using System.Windows.Interop;
-using nsSYRAVANControl;
 using MySql.Data.MySqlClient;
 using System.Data;
-using SYRAVAN_PDFPrint;
 using MahApps.Metro.IconPacks;
 using Microsoft.CSharp;
 using Microsoft.VisualBasic;
@@ -115,7 +113,7 @@ namespace RepartosNet {
 
                         cmd2.Parameters.AddWithValue("?fentrega", (dynamic)this.RepartoDB.get_Fields("fecha entrega"));
 
-                        cmd2.Parameters.AddWithValue("?hentrega", (dynamic)this.RepartoDB.get_Fields("fecha entrega"));
+                        cmd2.Parameters.AddWithValue("?hentrega", (dynamic)this.RepartoDB.get_Fields("hora entrega"));
 
                         cmd2.Parameters.AddWithValue("?comentario", (dynamic)this.RepartoDB.get_Fields("comentario"));
                         cmd2.Parameters.AddWithValue("?rutaid", (dynamic)this.RepartoDB.get_Fields("ruta"));

@@ -28,9 +28,9 @@ namespace RepartosNet {
                 // The three file handles are separate instances of the same COM class, so the
                 // route and carrier lookups can refilter without disturbing the cursor over the
                 // pending orders.
-                NSNFileControL.NSFile transportis = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
-                NSNFileControL.NSFile trasdescrip = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
-                NSNFileControL.NSFile rutdescrip = (NSNFileControL.NSFile)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+                NSNFileControL.NSFile transportis = new NSNFileControL.NSFile();
+                NSNFileControL.NSFile trasdescrip = new NSNFileControL.NSFile();
+                NSNFileControL.NSFile rutdescrip = new NSNFileControL.NSFile();
                 transportis.OpenFile(GB.Direc + @"\repa2" + GB.Comun + @".nsd", GB.Direc);
                 transportis.Filter(filtro);
                 if (transportis.RecordCount > 0) {
@@ -53,7 +53,7 @@ namespace RepartosNet {
                     dt.Columns.Add("desruta");
                     dt.Columns.Add("reparto");
                     dt.Columns.Add("desreparto");
-                    dynamic Util = Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new System.Guid("4CFE81FB-3862-48A4-9B91-269208247499")));
+                    dynamic Util = new NSGUTIL.Util();
                     trasdescrip.OpenFile(GB.Direc + @"\trans" + GB.Comun + @".nsd", GB.Direc);
                     trasdescrip.Filter("");
                     rutdescrip.OpenFile(GB.Direc + @"\repzo" + GB.Comun + @".nsd", GB.Direc);

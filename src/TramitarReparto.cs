@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using static RepartosNet.ClassPDF;
 using Uri = System.Uri;
 
 #pragma warning disable CS0618
@@ -22,38 +21,6 @@ namespace RepartosNet
 {
     public partial class TramitarReparto : Page, System.Windows.Markup.IComponentConnector
     {
-        internal Popup PopupAccion;
-        internal ListBox PopupList;
-        internal ListBoxItem List_Completar;
-        internal ListBoxItem List_PasarFinalizados;
-        internal Popup PopupAccionCompletos;
-        internal ListBox PopupListC;
-        internal ListBoxItem ListVerFirma;
-        internal ListBoxItem ListRetrocederaPendientes;
-        internal ListBoxItem ListPasarARepartos;
-        internal ListBoxItem ListPasaraCompletos;
-        internal ListBoxItem ListConvertirEnFinalizados;
-        internal ListBoxItem ListEliminarFinalizados;
-        internal FontAwesome.WPF.ImageAwesome SpinRueda;
-        internal Button Botbuscar;
-        internal Button BotInforme;
-        internal Button Botprint;
-        internal Button Botmoverpendiente;
-        internal Button Botmoverlisto;
-        internal Button BotSyncSQL;
-        internal StackPanel panelPendiente;
-        internal TabControl TabControlReparto;
-        internal TabItem Listpendientes;
-        internal Border BordePendiente;
-        internal DataGrid Clgrid0;
-        internal TabItem ListListos;
-        internal ToggleButton OptEnRuta;
-        internal ToggleButton OptPendientes;
-        internal ToggleButton OptTerminados;
-        internal ToggleButton OptCerrados;
-        internal Border BordeListos;
-        internal DataGrid Clgrid1;
-        private bool _contentLoaded;
 
         public PackIconMaterialDesign IconoIncompleto
         {
@@ -62,21 +29,17 @@ namespace RepartosNet
             get => new PackIconMaterialDesign() { Kind = (PackIconMaterialDesignKind)671, Height = 16d, Width = 16d };
         }
 
-        /// <summary>
-        /// The COM class is created from its CLSID as a field initializer, so it runs before the
-        /// constructor body. If that class is not registered, building the page throws.
-        /// </summary>
-        public NSFile RepartoDB = (NSFile)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("242E2B4E-1A41-4DE1-9809-E37D9B444E08")));
+        public NSFile RepartoDB = new NSFile();
         public bool stopSync = false;
         public int PreviousTabIndex = 0;
         public int PosDG = 0;
         private readonly OpcionFiltros OptFil = new OpcionFiltros();
         public DispatcherTimer crono = new DispatcherTimer();
         public Dictionary<string, object> controles = new Dictionary<string, object>();
-        private readonly string DbHost = "db-server.example";
-        private readonly string DbName = "ldroid";
-        private readonly string DbUser = "<DB_USER>";
-        private readonly string DbPass = "<DB_PASSWORD>";
+        private string DbHost = "db-server.example";
+        private string DbName = "ldroid";
+        private string DbUser = "<DB_USER>";
+        private string DbPass = "<DB_PASSWORD>";
         private string FoldertosavePDF = "";
         public double BorderHeight = 0d;
         public double Frameheight = 0d;
@@ -84,8 +47,8 @@ namespace RepartosNet
 
         public TramitarReparto()
         {
-            // The control fields above stay null until InitializeComponent connects them, so
-            // nothing may use them before this call.
+            // The control fields generated from the XAML stay null until InitializeComponent
+            // connects them, so nothing may use them before this call.
             InitializeComponent();
             Configuracion_general();
         }
@@ -95,6 +58,16 @@ namespace RepartosNet
             // without entries left over from earlier.
             GBpr.Filterdat.Clear();
             GBpr.Filtercomplete.Clear();
+            // The app sync settings come from the same [RepartosAPP] section that SincronizarAsync
+            // reads "emailautomatico" from; "1" turns a flag on.
+            var appfile = new IniFile(GB.Direc + "\\ges00net" + GB.Comun + ".ini");
+            GBpr.ActivSyncAPP = appfile.Read("RepartosAPP", "activsyncapp").Equals("1");
+            GBpr.ActivSincroAPP = appfile.Read("RepartosAPP", "activsincroapp").Equals("1");
+            GBpr.ActivREpartoValorado = appfile.Read("RepartosAPP", "activrepartovalorado").Equals("1");
+            DbHost = appfile.Read("RepartosAPP", "dbhost");
+            DbName = appfile.Read("RepartosAPP", "dbname");
+            DbUser = appfile.Read("RepartosAPP", "dbuser");
+            DbPass = appfile.Read("RepartosAPP", "dbpass");
         }
     }
 }

@@ -8,7 +8,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.CompilerServices;
 using System.Reflection.Emit;
 using System.Security.Principal;
-using NSNMessagePu;
 using System.Runtime.Remoting.Messaging;
 using System.Security.AccessControl;
 using System.Windows;

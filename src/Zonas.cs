@@ -3,7 +3,7 @@ namespace RepartosNet
     /// <summary>
     /// Plain record of a delivery zone: its name and active flag.
     /// </summary>
-    class Zonas
+    partial class Zonas
     {
         public string Nombre { get; set; }
         public bool Activ { get; set; }
