@@ -21,7 +21,6 @@ namespace RepartosNet
 {
     public partial class TramitarReparto : Page, System.Windows.Markup.IComponentConnector
     {
-
         public PackIconMaterialDesign IconoIncompleto
         {
             // A new icon is built on every read. A WPF element can have only one parent, so each
