@@ -310,7 +310,7 @@ namespace RepartosNet
             string name = txt.Name.ToLower();
             if (name == "clemail")
             {
-                if (name.Length > 0)
+                if (txt.Text.Length > 0)
                 {
                     bool encontrado = Consultar();
                     if (encontrado)

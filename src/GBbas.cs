@@ -8,13 +8,14 @@ namespace RepartosNet
     {
        /// <summary>
        /// Builds a 10-character code: "43", zeros, then the digits with the dots removed. For
-       /// example "12.345" becomes "12345", then "4300012345". The input must have at most 8
-       /// characters after the dots go, or PadLeft gets a negative width and throws.
+       /// example "12.345" becomes "12345", then "4300012345". A full 10-character code is kept as
+       /// it is. Otherwise the input must have at most 8 characters after the dots go, or PadLeft
+       /// gets a negative width and throws.
        /// </summary>
        public static string Rellena_CodigoCliente(string datoscliente)
         {
             if (datoscliente == null) { return ""; }
-            if (datoscliente.Length == 10) { return "" ; }
+            if (datoscliente.Length == 10) { return datoscliente; }
             datoscliente = Strings.Replace(datoscliente, ".", "");
             if (datoscliente == null) { return ""; }
             if (datoscliente.Length > 0)

@@ -28,13 +28,13 @@ namespace RepartosNet
                         switch (ctrl.GetType().ToString())
                         { case "System.Windows.Controls.TextBox": nPos = (ctrl as TextBox).SelectionStart; cTex = (ctrl as TextBox).Text.Trim(); break; }
                         
-                        // The separator is appended to the trimmed text, not inserted at the
-                        // caret. Typing 1, 2, then 3 gives "12:3".
+                        // The separator is appended to the trimmed text and the caret moves past
+                        // it, as in the date mask. Typing 1, 2, then 3 gives "12:3".
                         if (nPos == 2 || nPos == 5)
                         {
                             cTex = cTex + ":";
                             (ctrl as TextBox).Text = cTex.Trim();
-                            (ctrl as TextBox).SelectionStart = (ctrl as TextBox).SelectionStart + 1;
+                            (ctrl as TextBox).SelectionStart = nPos + 1;
                         }
                         // With lgth 8 the field is full at "hh:mm:ss", so a further digit is
                         // blocked.

@@ -460,6 +460,7 @@ namespace RepartosNet
                 catch (Exception ep)
                 {
                     System.Windows.MessageBox.Show("Error Sincronizando: " + ep.ToString());
+                    stopSync = false;
                 }
 
                 var appfile = new IniFile(GB.Direc + "\\ges00net" + GB.Comun + ".ini");

@@ -152,14 +152,14 @@ namespace RepartosNet
                 if (inicioigual > 0)
                 {
                     strvalor = campovalores.Substring(inicioigual + 1).Trim();
-                    // Keys are matched case-sensitively anywhere in the entry, including its
-                    // value. One entry can set several fields, and a later entry for the same
-                    // field overwrites an earlier one.
-                    if (Strings.InStr(campovalores, "fecha", CompareMethod.Binary) > 0) { strfecha = strvalor; envioscompletar = true; }
-                    if (Strings.InStr(campovalores, "hora", CompareMethod.Binary) > 0) { strhora = strvalor; envioscompletar = true; }
-                    if (Strings.InStr(campovalores, "ruta", CompareMethod.Binary) > 0) { strruta = strvalor; envioscompletar = true; }
-                    if (Strings.InStr(campovalores, "transportista", CompareMethod.Binary) > 0) { strtransp = strvalor; envioscompletar = true; }
-                    if (Strings.InStr(campovalores, "comentario", CompareMethod.Binary) > 0) { strcome = strvalor; envioscompletar = true; }
+                    // Keys are matched case-sensitively at the start of the entry, so a value
+                    // holding a key's word sets nothing else. A later entry for the same field
+                    // overwrites an earlier one.
+                    if (Strings.InStr(campovalores, "fecha", CompareMethod.Binary) == 1) { strfecha = strvalor; envioscompletar = true; }
+                    if (Strings.InStr(campovalores, "hora", CompareMethod.Binary) == 1) { strhora = strvalor; envioscompletar = true; }
+                    if (Strings.InStr(campovalores, "ruta", CompareMethod.Binary) == 1) { strruta = strvalor; envioscompletar = true; }
+                    if (Strings.InStr(campovalores, "transportista", CompareMethod.Binary) == 1) { strtransp = strvalor; envioscompletar = true; }
+                    if (Strings.InStr(campovalores, "comentario", CompareMethod.Binary) == 1) { strcome = strvalor; envioscompletar = true; }
                 }
             }
             // Nothing is written unless at least one entry had " = " and a known key.
@@ -259,9 +259,9 @@ namespace RepartosNet
                         // (scrolled out of view). Its record is already written; the loop goes on
                         // with the remaining selected rows, and this one is coloured when drawn.
                         if (rowrecibida == null) { repalistar.CloseDB();continue; } // Si no localiza la fila pasar a la siguiente
-                        // These values are not trimmed, so a value of only spaces counts as filled
-                        // here but as empty in RevisarAntesDeFinalizar.
-                        string ruta= NumeroDocu.Row["ruta"].ToString();string fentre=NumeroDocu.Row["fentrega"].ToString();string repa = NumeroDocu.Row["reparto"].ToString();
+                        // Trimmed as in RevisarAntesDeFinalizar, so a value of only spaces counts as
+                        // empty here too.
+                        string ruta= NumeroDocu.Row["ruta"].ToString().Trim();string fentre=NumeroDocu.Row["fentrega"].ToString().Trim();string repa = NumeroDocu.Row["reparto"].ToString().Trim();
                         // Si tiene todos los datos y coherencia cambiamos el color del registro a black and si no a red
                         if (ruta==String.Empty || fentre==String.Empty || repa==String.Empty)
                         {

@@ -20,7 +20,7 @@ namespace RepartosNet {
         public void Pasar_DatosMYSQL()
         {
             // Blocks a second run while one is in progress; the flag is set just below and cleared
-            // when the method finishes.
+            // when the method finishes, or by the caller's catch when it throws.
             if (stopSync)
             {
 

@@ -10,8 +10,7 @@ namespace RepartosNet {
         /// set, since all reading happens inside that branch.
         /// </summary>
         private void Buscar_Pendientes() {
-            // The action buttons stay locked here; nothing in this method unlocks them, even after
-            // rows are loaded.
+            // The action buttons are locked here; Botmoverpendiente is unlocked once rows are loaded.
             LockButton(Botmoverlisto, false);
             LockButton(Botprint, false);
             LockButton(Botmoverpendiente, false);
@@ -90,6 +89,7 @@ namespace RepartosNet {
                     trasdescrip.CloseDB();
                     rutdescrip.CloseDB();
                     appGrid.ItemsSource = System.Data.DataTableExtensions.AsDataView(dt);
+                    LockButton(Botmoverpendiente, true);
                 }
                 transportis.CloseDB();
             }

@@ -51,9 +51,6 @@ namespace RepartosNet
             sy = GB.Direc + @"\cltfn" + GB.Comun + GB.DBformat;
             sz = GB.Direc;
             fichero.OpenFile(sy, sz);
-            bool mandoEmail = false;
-            string modelofradirecta = "";
-            string modelofrapendientes = "";
 
             // parametrosEmail (Parametros del correo saliente)
             string clemail = "", clusuario = "", clclave = "", clhost = "", clpuerto = "", clssl = "", clasunto = "", clcuerpo = "";
@@ -110,8 +107,11 @@ namespace RepartosNet
             // Pasamos por los repartodores seleccionados
             while (!(repar.Eof))
             {
-                // Reset for each delivery so recipients, template and PDF name from the previous
-                // one are not reused.
+                // Reset for each delivery so the send decision, models, recipients, template and
+                // PDF name from the previous one are not reused.
+                bool mandoEmail = false;
+                string modelofradirecta = "";
+                string modelofrapendientes = "";
                 string mailtoSend = "";
                 string modelotoPrintPDF = "";
                 string nameFicheroPDF = "";

@@ -161,6 +161,7 @@ namespace RepartosNet {
                     // The grid is bound only after all rows are added, which avoids refreshing it
                     // once per row.
                     DA.ItemsSource = Table.AsDataView();
+                    LockButton(Botprint, true);
                 }
                 FPEDI.CloseDB();
             }

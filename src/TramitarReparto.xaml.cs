@@ -134,9 +134,14 @@ namespace RepartosNet
                 repaf.CloseDB();
 
 
-                // The grid belongs to the UI thread, so its source is set through the Dispatcher
-                // from inside the background task.
-                Dispatcher.Invoke(() => { Clgrid1.ItemsSource = datost.AsDataView(); });
+                // The grid belongs to the UI thread, so it is changed through the Dispatcher
+                // from inside the background task. The closed rows are added to the rows that
+                // Buscar_Completos has already bound.
+                Dispatcher.Invoke(() =>
+                {
+                    if (Clgrid1.ItemsSource is DataView shown) { shown.Table.Merge(datost); }
+                    else { Clgrid1.ItemsSource = datost.AsDataView(); }
+                });
                 trans = null;
                 repzo = null;
                 repaf = null;

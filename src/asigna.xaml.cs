@@ -24,6 +24,8 @@ namespace RepartosNet
 
         private void Configuracion_General()
         {
+            // The list starts empty, so closing the dialog with its X applies nothing.
+            GBpr.Filtercomplete.Clear();
         }
 
         private void Bot_click(object sender, RoutedEventArgs e)

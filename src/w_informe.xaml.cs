@@ -26,8 +26,7 @@ namespace RepartosNet
 
         private void ConfiguracionGeneral()
         {
-            // Each call replaces the grid's rows rather than adding to them, so only a file that
-            // yields records changes what is shown.
+            // Each call adds the records of its file to the rows the grid already shows.
             CargarDatos(0);// estaban cargados en este orden
             CargarDatos(1); // estaban cargados en este orden
         }
@@ -111,7 +110,8 @@ namespace RepartosNet
                     }
 
                     afichero.CloseDB();
-                    dg.ItemsSource = datost.AsDataView();
+                    if (dg.ItemsSource is DataView shown) { shown.Table.Merge(datost); }
+                    else { dg.ItemsSource = datost.AsDataView(); }
 
                     afichero = null;
                     dg = null;

@@ -15,9 +15,9 @@ namespace RepartosNet.Tests
         }
 
         [Fact]
-        public void Rellena_CodigoCliente_GivesEmptyForAFullCodeAndForNull()
+        public void Rellena_CodigoCliente_KeepsAFullCodeAndGivesEmptyForNull()
         {
-            Assert.Equal("", GBbas.Rellena_CodigoCliente("4300012345"));
+            Assert.Equal("4300012345", GBbas.Rellena_CodigoCliente("4300012345"));
             Assert.Equal("", GBbas.Rellena_CodigoCliente(null));
         }
     }
