@@ -136,11 +136,12 @@ namespace RepartosNet
 
                 // The grid belongs to the UI thread, so it is changed through the Dispatcher
                 // from inside the background task. The closed rows are added to the rows that
-                // Buscar_Completos has already bound.
+                // Buscar_Completos has already bound; when it bound none, Imprimir is enabled
+                // only if there are closed rows to print.
                 Dispatcher.Invoke(() =>
                 {
                     if (Clgrid1.ItemsSource is DataView shown) { shown.Table.Merge(datost); }
-                    else { Clgrid1.ItemsSource = datost.AsDataView(); }
+                    else { Clgrid1.ItemsSource = datost.AsDataView(); LockButton(Botprint, datost.Rows.Count > 0); }
                 });
                 trans = null;
                 repzo = null;
