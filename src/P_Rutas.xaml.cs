@@ -49,12 +49,12 @@ namespace RepartosNet
                     for (int m = 0; m < lstZonas.Items.Count; m++)
                     {
                         lista = lstZonas.Items.Cast<Zonas>().ToList();
-                        if (lista[m].Nombre.Contains(Codigo)) { existe = true; break; };
+                        if (lista[m].Nombre.StartsWith(Codigo)) { existe = true; break; };
                     }
                     if (!existe)
                     {
                         // A zone is added only when zona.con returns a non-empty line and no
-                        // item's Nombre already contains the two-digit code, so calling this again
+                        // item's Nombre already starts with the two-digit code, so calling this again
                         // for 1..99 keeps the checked items from Cargar_Rutas and fills in the
                         // rest unchecked. The item text starts with the code, e.g. zone 7 gives
                         // "07  " followed by the line, which Grabar_Rutas reads back with

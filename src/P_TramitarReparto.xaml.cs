@@ -297,6 +297,7 @@ namespace RepartosNet
 
         private async void Timer_Tick(object sender, EventArgs e)
         {
+            if (sincronizando) return;
             await SincronizarAsync();
             Buscar_Completos();
         }
@@ -319,6 +320,7 @@ namespace RepartosNet
             {
                 return 0;
             }
+            sincronizando = true;
 
             FRMProcesando winpr = new FRMProcesando();
             winpr.Owner = Application.Current.MainWindow;
@@ -331,13 +333,15 @@ namespace RepartosNet
             BotSyncProceso.Visibility = Visibility.Visible;
             try
             {
-                // The sync work runs on a pool thread so the UI stays responsive; the catch only
-                // reports, so the e-mail step still runs after a failed sync.
+                // The sync work runs on a pool thread so the UI stays responsive; the catch
+                // reports and lets the next sync run, and the e-mail step still runs after a
+                // failed sync.
                 await Task.Run(() => Pasar_DatosMYSQL());
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error Sincronizando: " + ex.ToString());
+                stopSync = false;
             }
 
             // The e-mail setting is read from the ini file on each sync, so a change takes effect
@@ -364,6 +368,7 @@ namespace RepartosNet
             BotSyncProceso.Visibility = Visibility.Hidden;
             Application.Current.MainWindow.IsEnabled = true;
             winpr.Close();
+            sincronizando = false;
             return 1;
         }
 

@@ -139,30 +139,29 @@ namespace RepartosNet
                 if (IndexComa > 0)
                 {
                     R = ITEM.Substring(IndexComa + 1).Trim();
-                    // Keys are matched by substring rather than by equality, and the checks are
-                    // not exclusive, so one item can set more than one value when its text
-                    // contains several keywords.
-                    if (Strings.InStr(ITEM, "fecha", CompareMethod.Binary) > 0) 
+                    // Keys are matched at the start of the item, so a value holding a key's word
+                    // sets nothing else.
+                    if (Strings.InStr(ITEM, "fecha", CompareMethod.Binary) == 1) 
                     {
                         fecha = R;
                         envia = true;
                     }
-                    if (Strings.InStr(ITEM, "hora", CompareMethod.Binary) > 0)
+                    if (Strings.InStr(ITEM, "hora", CompareMethod.Binary) == 1)
                     {
                         hora = R;
                         envia = true;
                     }
-                    if (Strings.InStr(ITEM, "ruta", CompareMethod.Binary) > 0)
+                    if (Strings.InStr(ITEM, "ruta", CompareMethod.Binary) == 1)
                     {
                         ruta = R;
                         envia = true;
                     }
-                    if (Strings.InStr(ITEM, "transportista", CompareMethod.Binary) > 0)
+                    if (Strings.InStr(ITEM, "transportista", CompareMethod.Binary) == 1)
                     {
                         transportista = R;
                         envia = true;
                     }
-                    if (Strings.InStr(ITEM, "comentario", CompareMethod.Binary) > 0)
+                    if (Strings.InStr(ITEM, "comentario", CompareMethod.Binary) == 1)
                     {
                         comentario = R;
                         envia = true;
@@ -225,7 +224,7 @@ namespace RepartosNet
                         else 
                         {
                             I.Row["desreparto"] = "";
-                            campo = "nombre trans";
+                            campo = "nombre transp";
                             valor = "";
                             B.set_Fields(ref campo, ref valor);
                         }

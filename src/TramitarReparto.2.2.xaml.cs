@@ -75,7 +75,7 @@ namespace RepartosNet
                     // "cuerpo" holds a path to the body file, not the body text. If the file
                     // cannot be read, the empty catch leaves mensajefra empty and the mail is
                     // still sent with an empty body.
-                    var oEmail = new System.IO.StreamReader(cuerpo, Encoding.Default, false);
+                    using var oEmail = new System.IO.StreamReader(cuerpo, Encoding.Default, false);
                     mensajefra = "";
                     mensajefra = oEmail.ReadToEnd();
                 }
@@ -99,6 +99,9 @@ namespace RepartosNet
             while (nsc.Eof == false)
             {
                 string toemail = "", tipo = "", documentoe = "";
+                // Reset for each delivery, so a customer without a repcl row is not mailed with
+                // the decision and models of the delivery before it.
+                sw_pdf = false; modelofradirecta = ""; modelofraalbaran = "";
                 string envioemail_ = Convert.ToString(nsc.get_Fields("marca email")).Trim();
                 string tipo_ = Convert.ToString(nsc.get_Fields("tipo")).Trim();
                 string documento_ = Convert.ToString(nsc.get_Fields("documento")).Trim();
@@ -111,8 +114,7 @@ namespace RepartosNet
                     if (nsa.RecordCount > 0)
                     {
                         // Only an explicit "n" turns the PDF off. Any other value, including
-                        // blank, turns it on. When the customer has no row in repcl, sw_pdf and
-                        // both models keep their values from the previous delivery.
+                        // blank, turns it on.
                         string enviopdf = Convert.ToString(nsa.get_Fields("pdf automatico")).Trim();
                         if (enviopdf.ToLower() == "n")
                         {
@@ -231,7 +233,7 @@ namespace RepartosNet
                             try
                             {
                                 fichero = FoldertosavePDF + "\\" + documentoe;
-                                SmtpClient smtpClient = new SmtpClient();
+                                using SmtpClient smtpClient = new SmtpClient();
                                 // If puerto is not numeric, Convert.ToInt32 throws here, and the
                                 // catch below reports it as a send failure.
                                 smtpClient.Port = Convert.ToInt32(puerto);
@@ -250,7 +252,7 @@ namespace RepartosNet
                                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                                 smtpClient.UseDefaultCredentials = false;
                                 smtpClient.Credentials = new System.Net.NetworkCredential(usuario, contraseña);
-                                MailMessage mail = new MailMessage();
+                                using MailMessage mail = new MailMessage();
                                 mail.From = new System.Net.Mail.MailAddress(fromemail);
                                 string[] oemailrep = toemail.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string emailrep in oemailrep)

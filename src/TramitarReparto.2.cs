@@ -147,7 +147,7 @@ namespace RepartosNet
                 var table = new Table();
                 var theader = new TableRowGroup();
                 var headerRow = new TableRow();
-                flowDoc.PageWidth = printDlg.PrintableAreaWidth * 2;
+                flowDoc.PageWidth = printDlg.PrintableAreaWidth;
                 flowDoc.PageHeight = printDlg.PrintableAreaHeight;
                 flowDoc.BringIntoView();
                 flowDoc.TextAlignment = TextAlignment.Center;
@@ -414,19 +414,20 @@ namespace RepartosNet
             Task.WaitAll(Pasar_Procesos("F"));
         }
 
-        private void BotSyncSQL_Click(object sender, RoutedEventArgs e)
+        private async void BotSyncSQL_Click(object sender, RoutedEventArgs e)
         {
             Trabajando(true);
-            SincronizarAsync();
+            await SincronizarAsync();
             AjustarOPTFiltros();
             Buscar_Completos();
             Buscar_Finalizados();
             Trabajando(false);
         }
 
-        private void Timer_Tick(object sender, EventArgs e)
+        private async void Timer_Tick(object sender, EventArgs e)
         {
-            SincronizarAsync();
+            if (sincronizando) return;
+            await SincronizarAsync();
             AjustarOPTFiltros();
             Buscar_Completos();
             Buscar_Finalizados();
@@ -447,8 +448,10 @@ namespace RepartosNet
             OptFil.VerCerrados = OptCerrados.IsChecked.Value;
         }
 
-        private async void SincronizarAsync()
+        private async Task SincronizarAsync()
         {
+            if (sincronizando) return;
+            sincronizando = true;
            Trabajando(true);
 
             await Task.Run(() =>
@@ -481,6 +484,7 @@ namespace RepartosNet
                 }
             });
             Trabajando(false);
+            sincronizando = false;
         }
 
         private void ListEliminarFinalizados_PreviewMouseDown(object sender, MouseButtonEventArgs e)

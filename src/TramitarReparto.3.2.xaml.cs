@@ -220,10 +220,9 @@ namespace RepartosNet {
                 catch (Exception ex)
                 {
                     // The first failing record ends the walk; records after it are not uploaded or
-                    // updated in this run.
+                    // updated in this run. Both files stay open for the cleanup pass below, and
+                    // are closed at the end of the method.
                     MessageBox.Show("Contacte con su servicio técnico del grupo Zalterio. Proceso 01. " + ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Hand);
-                    StateDB.CloseDB();
-                    this.RepartoDB.CloseDB();
                     break;
 
                 }

@@ -75,7 +75,7 @@ namespace RepartosNet
                 try
                 {
                     // Carga en fichero seleccionado cuerpo de email
-                    var objreader = new System.IO.StreamReader(filehtml, System.Text.Encoding.Default, false);
+                    using var objreader = new System.IO.StreamReader(filehtml, System.Text.Encoding.Default, false);
                     clcuerpo = objreader.ReadToEnd();
                 }
                 catch (Exception e)
@@ -260,7 +260,7 @@ namespace RepartosNet
                             try
                             {
                                 string file = FoldertosavePDF + @"\" + nameFicheroPDF;
-                                var client = new SmtpClient();
+                                using var client = new SmtpClient();
                                 // A non-numeric port throws here and is handled like a send
                                 // failure.
                                 client.Port = Convert.ToInt32(clpuerto);
@@ -280,7 +280,7 @@ namespace RepartosNet
                                 client.DeliveryMethod = SmtpDeliveryMethod.Network;
                                 client.UseDefaultCredentials = false;
                                 client.Credentials = new NetworkCredential(clusuario, clclave);
-                                var mm = new MailMessage();
+                                using var mm = new MailMessage();
                                 mm.From = new MailAddress(clemail);
     // any string, but must be of the type (i.e user1;user2;user3)
                                 string[] emails = mailtoSend.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);

@@ -67,11 +67,11 @@ namespace RepartosNet
                     if (GBpr.ActivREpartoValorado == true)
                         importe = (string)RepartoDB.get_Fields("importe");
 
-                    // Conectar a MySQL
-                    ConSql.Close();
-                    ConSql.Open();
                     try
                     {
+                        // Conectar a MySQL
+                        ConSql.Close();
+                        ConSql.Open();
                         String Query = "SELECT COUNT(*) FROM repartos_ptes WHERE docid=?docid AND licencia =?licencia";
                         MySqlCommand mycom = new MySqlCommand(Query, ConSql);
                         mycom.Parameters.AddWithValue("?docid", docid);
@@ -208,22 +208,24 @@ namespace RepartosNet
                     }
                     catch (Exception Err)
                     {
-                        // Any failure on a record ends the whole run here. Rows already inserted
-                        // or updated before the failure stay as they are.
+                        // Any failure on a record, opening the connection included, ends the whole
+                        // run here. Rows already inserted or updated before the failure stay as they
+                        // are, and the next call runs again.
                         MessageBox.Show("Contacte con su servicio técnico del grupo Zalterio. Proceso 01. " + Err.Message.ToString(), "", MessageBoxButton.OK, MessageBoxImage.Error);
                         RecibidosDB.CloseDB();
                         RepartoDB.CloseDB();
                         ConSql.Close();
+                        stopSync = false;
                         return;
                     }
 
                     RepartoDB.MoveNext();
                 }
 
-                ConSql.Close();
-                ConSql.Open();
                 try
                 {
+                    ConSql.Close();
+                    ConSql.Open();
                     String Repdel = "SELECT docid FROM repartos_ptes WHERE licencia=?licencia";
                     MySqlCommand mycom4 = new MySqlCommand(Repdel, ConSql);
                     mycom4.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
@@ -258,6 +260,21 @@ namespace RepartosNet
                             UniTipoDoc.Add(documento);
                         }
                     }
+                    ConSql.Close();
+                    ConSql.Open();
+
+                    if (UniTipoDoc.Count > 0)
+                    {
+                        for (int rep = 0; rep < UniTipoDoc.Count; rep++)
+                        {
+                            String RepDelpend = "DELETE FROM repartos_ptes WHERE licencia=?licencia AND docid=?docid";
+                            MySqlCommand mycom5 = new MySqlCommand(RepDelpend, ConSql);
+                            mycom5.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
+                            // Trim removes the padding added when the docid was split above.
+                            mycom5.Parameters.AddWithValue("?docid", UniTipoDoc[rep].Trim());
+                            mycom5.ExecuteNonQuery();
+                        }
+                    }
                 }
                 catch (Exception Err)
                 {
@@ -265,22 +282,8 @@ namespace RepartosNet
                     RecibidosDB.CloseDB();
                     RepartoDB.CloseDB();
                     ConSql.Close();
+                    stopSync = false;
                     return;
-                }
-                ConSql.Close();
-                ConSql.Open();
-
-                if (UniTipoDoc.Count > 0)
-                {
-                    for (int rep = 0; rep < UniTipoDoc.Count; rep++)
-                    {
-                        String RepDelpend = "DELETE FROM repartos_ptes WHERE licencia=?licencia AND docid=?docid";
-                        MySqlCommand mycom5 = new MySqlCommand(RepDelpend, ConSql);
-                        mycom5.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
-                        // Trim removes the padding added when the docid was split above.
-                        mycom5.Parameters.AddWithValue("?docid", UniTipoDoc[rep].Trim());
-                        mycom5.ExecuteNonQuery();
-                    }
                 }
 
                 ConSql.Close();

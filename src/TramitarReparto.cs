@@ -30,6 +30,9 @@ namespace RepartosNet
 
         public NSFile RepartoDB = new NSFile();
         public bool stopSync = false;
+        // True while SincronizarAsync runs: a timer tick, or another call, then starts no second sync
+        // beside it (the two would share FoldertosavePDF).
+        private bool sincronizando = false;
         public int PreviousTabIndex = 0;
         public int PosDG = 0;
         private readonly OpcionFiltros OptFil = new OpcionFiltros();

@@ -147,6 +147,7 @@ namespace RepartosNet
                     fil.set_BookMark(ref ret);
                     Clzona.Text = fil.get_Fields("codigo");
                     Lblzona.Content = fil.get_Fields("nombre");
+                    fil.CloseDB();
                 }
                 else
                 {
@@ -167,6 +168,7 @@ namespace RepartosNet
                     fil.set_BookMark(ref ret);
                     Clrepartidor.Text = fil.get_Fields("codigo");
                     Lblrepartidor.Content = fil.get_Fields("nombre");
+                    fil.CloseDB();
                 }
                 else
                 {
@@ -198,6 +200,7 @@ namespace RepartosNet
                 {
                     Lblzona.Content = "";
                 }
+                fil.CloseDB();
             }
             if (Strings.InStr(txt.Name, "repartidor", Microsoft.VisualBasic.CompareMethod.Binary) > 0)
             {
@@ -213,6 +216,7 @@ namespace RepartosNet
                 {
                     Lblrepartidor.Content = "";
                 }
+                fil.CloseDB();
             }
         }
 
@@ -223,6 +227,8 @@ namespace RepartosNet
         private void Botdfecha_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             DatePicker? combo = sender as DatePicker;
+            // A cleared picker has no date to copy, and the box keeps what it holds.
+            if (combo.SelectedDate == null) { return; }
             string fecha = combo.SelectedDate.ToString();
             fecha = fecha.Substring(0, 6) + fecha.Substring(8, 2);
             Clfecha.Text = fecha;

@@ -127,7 +127,7 @@ namespace RepartosNet
             foreach (DataGridColumn column in dtg.Columns)
             {
                 // Of the columns CargarDatos creates, only nombre, documento and comentario match
-                // this list. The columns hidden here stay hidden in the on-screen grid after
+                // this list. The columns hidden here are shown again in the on-screen grid after
                 // printing.
                 header = column.Header.ToString().ToLower();
                 switch (header)
@@ -166,9 +166,8 @@ namespace RepartosNet
                 Table tbl = new Table();
                 TableRowGroup trg = new TableRowGroup();
                 TableRow tr = new TableRow(); // header row
-                // The page is twice the printable width. For example, a printable width of 768
-                // gives a page width of 1536.
-                fd.PageWidth = printDialog.PrintableAreaWidth*2; 
+                // The page is as wide as the printable area, so the table stays on the paper.
+                fd.PageWidth = printDialog.PrintableAreaWidth; 
                
                 fd.PageHeight = printDialog.PrintableAreaHeight;
                 fd.BringIntoView();
@@ -236,6 +235,10 @@ namespace RepartosNet
                 fd.Blocks.Add(tbl);
 
                 printDialog.PrintDocument(((IDocumentPaginatorSource)fd).DocumentPaginator, "");
+            }
+            foreach (DataGridColumn column in dtg.Columns)
+            {
+                column.Visibility = Visibility.Visible;
             }
         }
 

@@ -80,8 +80,8 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 		string text3 = GB.Direc;
 		nSFile.OpenFile(ref text2, ref text3);
 		nSFile.Filter("\\2\\" + GBpr.NumeroDocReparto);
-		// With no matching record nothing is written, but the controls below are still locked
-		// again.
+		// With no matching record nothing is written: the user is told so, and the data stays
+		// on screen to be saved again.
 		if (nSFile.RecordCount > 0) {
 			nSFile.Edit();
 			object fieldName = "nombre recibi";
@@ -97,6 +97,10 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 			fieldValue = text;
 			nSFile.set_Fields(ref fieldName, ref fieldValue);
 			nSFile.Update();
+		} else {
+			nSFile.CloseDB();
+			MessageBox.Show("No se ha encontrado el reparto " + GBpr.NumeroDocReparto + ". No se ha grabado.", "Nota", MessageBoxButton.OK, MessageBoxImage.Hand);
+			return;
 		}
 		nSFile.CloseDB();
 		BotSaveSign.Visibility = Visibility.Collapsed;
