@@ -10,7 +10,7 @@ namespace RepartosNet
     /// <summary>
     /// Display filter flags; each property starts false until the caller sets it.
     /// </summary>
-    internal partial class OpcionFiltros
+    internal class OpcionFiltros
     {
         public bool Verptes { get; set; }
         public bool Verfdos { get; set; }
