@@ -1,19 +1,7 @@
 using System.Windows.Controls;
-using static RepartosNet.GB;
 using NSNFileControL;
-using NSGUTIL;
-using System;
-using System.Security.Cryptography;
-using Microsoft.CSharp.RuntimeBinder;
-using System.Runtime.CompilerServices;
-using System.Reflection.Emit;
-using System.Security.Principal;
-using System.Runtime.Remoting.Messaging;
-using System.Security.AccessControl;
-using System.Windows;
 using System.Data;
 using System.Threading.Tasks;
-using System.Dynamic;
 using Microsoft.VisualBasic;
 
 namespace RepartosNet
@@ -37,8 +25,6 @@ namespace RepartosNet
                 trans.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                 repzo.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
 
-                Util util = new NSGUTIL.Util();
-                int j = 0;
 
                 // Each filter entry is ANDed onto the base condition, e.g. ["ruta = 5"] gives
                 // "proceso > '0' and ruta = 5".
@@ -48,27 +34,18 @@ namespace RepartosNet
                 if (GBpr.Filterdat.Count > 0)
                 {
 
-                    foreach (string i in GBpr.Filterdat)
+                    foreach (string filtdat in GBpr.Filterdat)
                     {
-                        where = where + " and " + i;
-                        j++;
+                        where = where + " and " + filtdat;
                     }
                     repaf.Filter(where);
                     // This sort order is the order the rows appear in the grid.
-                    string index = "transportista + ruta + orden grid";
-                    repaf.Sort(ref index);
+                    repaf.Sort("transportista + ruta + orden grid");
                     repaf.MoveFirst();
 
                     if (repaf.RecordCount > 0)
                     {
                         int i = 0;
-                        string trant = "";
-                        var tran = repaf.get_Fields("transportista");
-                        if (trant == "" || trant != tran)
-                        {
-                            i = 0;
-                        }
-                        trant = (string)tran;
 
                         // Columns are added only when records exist, and their order must match
                         // the values passed to Rows.Add below.
@@ -94,36 +71,33 @@ namespace RepartosNet
                         while (i < repaf.RecordCount)
                         {
                             i++;
-                            if(true)
+                            string nombreruta = "";
+                            // The route and carrier codes are concatenated into the filter as
+                            // they are, without quotes.
+                            repzo.Filter("codigo = " + repaf.get_Fields("ruta"));
+                            repzo.MoveFirst();
+                            if (repzo.RecordCount > 0)
                             {
-                                string rutat = "";
-                                // The route and carrier codes are concatenated into the filter as
-                                // they are, without quotes.
-                                repzo.Filter("codigo = " + repaf.get_Fields("ruta"));
-                                repzo.MoveFirst();
-                                if (repzo.RecordCount > 0)
-                                {
-                                    rutat = (String)(repzo.get_Fields("nombre"));
-                                }
-
-                                string trant2 = "";
-
-                                trans.Filter("codigo = " + repaf.get_Fields("transportista"));
-                                if (trans.RecordCount > 0)
-                                {
-                                    trant2 = (string)trans.get_Fields("nombre");
-                                }
-                                // Address, town and province are each trimmed and joined with
-                                // commas, and the document shown is the type followed by the
-                                // number.
-                                datost.Rows.Add(
-                                   GBpr.imagenCerrados, GBpr.procesosCerrados, i, repaf.get_Fields("cuenta cliente"), repaf.get_Fields("nombre cliente"),
-                                   Strings.Trim(repaf.get_Fields("direccion")) + "," + Strings.Trim(repaf.get_Fields("poblacion")) + "," + Strings.Trim(repaf.get_Fields("provincia")),
-                                   Strings.Trim(repaf.get_Fields("telefonos")),repaf.get_Fields("tipo") + repaf.get_Fields("documento"), repaf.get_Fields("fecha documento"),
-                                   repaf.get_Fields("fecha entrega"), repaf.get_Fields("hora entrega"), repaf.get_Fields("comentario"),
-                                   repaf.get_Fields("ruta"),rutat,repaf.get_Fields("transportista"),trant2 
-                                   );
+                                nombreruta = repzo.get_Fields("nombre");
                             }
+
+                            string nombretransp = "";
+
+                            trans.Filter("codigo = " + repaf.get_Fields("transportista"));
+                            if (trans.RecordCount > 0)
+                            {
+                                nombretransp = trans.get_Fields("nombre");
+                            }
+                            // Address, town and province are each trimmed and joined with
+                            // commas, and the document shown is the type followed by the
+                            // number.
+                            datost.Rows.Add(
+                               GBpr.imagenCerrados, GBpr.procesosCerrados, i, repaf.get_Fields("cuenta cliente"), repaf.get_Fields("nombre cliente"),
+                               Strings.Trim(repaf.get_Fields("direccion")) + "," + Strings.Trim(repaf.get_Fields("poblacion")) + "," + Strings.Trim(repaf.get_Fields("provincia")),
+                               Strings.Trim(repaf.get_Fields("telefonos")),repaf.get_Fields("tipo") + repaf.get_Fields("documento"), repaf.get_Fields("fecha documento"),
+                               repaf.get_Fields("fecha entrega"), repaf.get_Fields("hora entrega"), repaf.get_Fields("comentario"),
+                               repaf.get_Fields("ruta"),nombreruta,repaf.get_Fields("transportista"),nombretransp
+                               );
                             repaf.MoveNext();
                         }
                     }

@@ -1,8 +1,4 @@
-#pragma warning disable CS1591
-#pragma warning disable CS0219
-
 using System.Data;
-using System.Windows.Controls;
 
 namespace RepartosNet {
     
@@ -10,7 +6,7 @@ namespace RepartosNet {
     /// <summary>
     /// Clase TramitarReparto
     /// </summary>
-    public partial class TramitarReparto : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector {
+    public partial class TramitarReparto : System.Windows.Controls.Page {
         
         /// <summary>
         /// Rebuilds the order grid from the orders file, keeping records whose proceso is above '0'
@@ -23,25 +19,23 @@ namespace RepartosNet {
             LockButton(Botprint, false);
             AjustarOPTFiltros();
             Clgrid1.ItemsSource = null;
-            int contador = 0;
             // Each entry of GBpr.Filterdat is appended with "and", so an entry must be a complete
             // filter condition on its own.
-            string TF = "proceso > '0'";
+            string filtro = "proceso > '0'";
             // With no filters active nothing is loaded, and the grid stays empty because
             // ItemsSource was cleared above.
             if (GBpr.Filterdat.Count > 0)
             {
-                foreach ( string X in GBpr.Filterdat )
+                foreach (string filtdat in GBpr.Filterdat)
                 {
-                    TF = TF + " and " + X;
-                    contador++;
+                    filtro = filtro + " and " + filtdat;
                 }
                 NSNFileControL.NSFile FPEDI = new NSNFileControL.NSFile();
                 NSNFileControL.NSFile FTRAN = new NSNFileControL.NSFile();
                 NSNFileControL.NSFile FPEDIRUTA = new NSNFileControL.NSFile();
                 
                 FPEDI.OpenFile(GB.Direc + "\\repa2" + GB.Comun + ".nsd", GB.Direc);
-                FPEDI.Filter(TF);
+                FPEDI.Filter(filtro);
                 // Sorting by carrier, route and grid order makes the rows of one carrier and route
                 // come out together in delivery sequence.
                 FPEDI.Sort("transportista + ruta + orden grid");
@@ -49,14 +43,7 @@ namespace RepartosNet {
                 if (FPEDI.RecordCount > 0)
                 {
                     int z = 0;
-                    string TransportIST = "";
-                    string TransportACT = FPEDI.get_Fields("transportista");
-                    if ((TransportIST == string.Empty) || (TransportIST != TransportACT))
-                        z = 0;
-                    TransportIST = TransportACT;
-                    DataGrid DA = new DataGrid();
                     System.Data.DataTable Table = new System.Data.DataTable();
-                    DA = Clgrid1;
                     Table.Columns.Add("proceso");
                     Table.Columns.Add("procesoid");
                     Table.Columns.Add("orden");
@@ -75,7 +62,6 @@ namespace RepartosNet {
                     Table.Columns.Add("desreparto");
                     string imagepro = "";
                     string Proceso = "";
-                    NSGUTIL.Util Util = new NSGUTIL.Util();
                     FTRAN.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                     FTRAN.Filter("");
                     FPEDIRUTA.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
@@ -85,10 +71,10 @@ namespace RepartosNet {
                     // added, the first record shows 1.
                     while( z < FPEDI.RecordCount )
                     {
-                        string variable2 = FPEDI.get_Fields("proceso");
+                        string codproceso = FPEDI.get_Fields("proceso");
                         // A status outside C, E and F keeps the icon and text of the previous
                         // record. If it is the first record, both stay empty.
-                        switch(variable2.ToUpper())
+                        switch(codproceso.ToUpper())
                         {
                             case "C":
                                 imagepro = GBpr.imagenCompletos;
@@ -109,17 +95,17 @@ namespace RepartosNet {
                         bool INCLUIR = true;
                         // These comparisons are case-sensitive, unlike the switch above, so a
                         // lowercase status is always included whatever the view options say.
-                        if ((variable2 == "C"))
+                        if ((codproceso == "C"))
                         {
                             if ((OptFil.Verptes == false))
                                 INCLUIR = false;
                         } else {
-                            if ((variable2 == "E"))
+                            if ((codproceso == "E"))
                             {
                                 if ((OptFil.Verruta == false))
                                     INCLUIR = false;
                             } else {
-                                if ((variable2 == "F"))
+                                if ((codproceso == "F"))
                                 {
                                     if ((OptFil.Verfdos == false))
                                         INCLUIR = false;
@@ -131,19 +117,19 @@ namespace RepartosNet {
                             string nombreruta = "";
                             // The lookup files are refiltered for each record. A code that matches
                             // nothing leaves the route or carrier name blank.
-                            FPEDIRUTA.Filter((dynamic)("codigo = " + FPEDI.get_Fields("ruta")));
+                            FPEDIRUTA.Filter("codigo = " + FPEDI.get_Fields("ruta"));
                             FPEDIRUTA.MoveFirst();
                             if ((FPEDIRUTA.RecordCount > 0))
                             {
                                 nombreruta = FPEDIRUTA.get_Fields("nombre");
                             }
-                            string RUTAR = "";
+                            string nombretransp = "";
                             // The carrier lookup reads its first match without MoveFirst, so it
                             // relies on Filter leaving the cursor on that record.
-                            FTRAN.Filter((dynamic)("codigo = " + FPEDI.get_Fields("transportista")));
+                            FTRAN.Filter("codigo = " + FPEDI.get_Fields("transportista"));
                             if ((FTRAN.RecordCount > 0))
                             {
-                                RUTAR = FTRAN.get_Fields("nombre");
+                                nombretransp = FTRAN.get_Fields("nombre");
                             }
                             // The address is street, town and province joined with commas. Empty
                             // parts still leave their commas, for example "Main St,,".
@@ -152,7 +138,7 @@ namespace RepartosNet {
                             // status text, order number, customer account, name, address, phones,
                             // document type plus number, then dates, time, comment, route and
                             // carrier.
-                            Table.Rows.Add(imagepro, Proceso, z, FPEDI.get_Fields("cuenta cliente"), FPEDI.get_Fields("nombre cliente"), DIRECCION, Microsoft.VisualBasic.Strings.Trim(FPEDI.get_Fields("telefonos")), FPEDI.get_Fields("tipo") + FPEDI.get_Fields("documento"), FPEDI.get_Fields("fecha documento"), FPEDI.get_Fields("fecha entrega"), FPEDI.get_Fields("hora entrega"), FPEDI.get_Fields("comentario"), FPEDI.get_Fields("ruta"), nombreruta, FPEDI.get_Fields("transportista"), RUTAR);
+                            Table.Rows.Add(imagepro, Proceso, z, FPEDI.get_Fields("cuenta cliente"), FPEDI.get_Fields("nombre cliente"), DIRECCION, Microsoft.VisualBasic.Strings.Trim(FPEDI.get_Fields("telefonos")), FPEDI.get_Fields("tipo") + FPEDI.get_Fields("documento"), FPEDI.get_Fields("fecha documento"), FPEDI.get_Fields("fecha entrega"), FPEDI.get_Fields("hora entrega"), FPEDI.get_Fields("comentario"), FPEDI.get_Fields("ruta"), nombreruta, FPEDI.get_Fields("transportista"), nombretransp);
                         }
                         FPEDI.MoveNext();
                     }
@@ -160,7 +146,7 @@ namespace RepartosNet {
                     FPEDIRUTA.CloseDB();
                     // The grid is bound only after all rows are added, which avoids refreshing it
                     // once per row.
-                    DA.ItemsSource = Table.AsDataView();
+                    Clgrid1.ItemsSource = Table.AsDataView();
                     LockButton(Botprint, true);
                 }
                 FPEDI.CloseDB();

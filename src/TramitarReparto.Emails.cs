@@ -24,33 +24,15 @@ namespace RepartosNet
             var repem = new NSNFileControL.NSFile();
             var repar = new NSNFileControL.NSFile();
             var ppagv = new NSNFileControL.NSFile();
-            var email = new NSNFileControL.NSFile();
-            var fichero = ges10;
+            var cltfn = new NSNFileControL.NSFile();
             // Each table path is the directory, the table name, the GB.Comun suffix and
             // GB.DBformat. The same GB.Comun value filters the mail settings by "empresa".
-            var sz = GB.Direc + @"\ges10" + GB.Comun + GB.DBformat;
-            var sy = GB.Direc;
-            fichero.OpenFile(sz, sy);
-            fichero = repcl;
-            sy = GB.Direc + @"\repcl" + GB.Comun + GB.DBformat;
-            sz = GB.Direc;
-            fichero.OpenFile(sy, sz);
-            fichero = repem;
-            sz = GB.Direc + @"\repem" + GB.Comun + GB.DBformat;
-            sy = GB.Direc;
-            fichero.OpenFile(sz, sy);
-            fichero = repar;
-            sy = GB.Direc + @"\repa2" + GB.Comun + GB.DBformat;
-            sz = GB.Direc;
-            fichero.OpenFile(sy, sz);
-            fichero = ppagv;
-            sz = GB.Direc + @"\ppagv" + GB.Comun + GB.DBformat;
-            sy = GB.Direc;
-            fichero.OpenFile(sz, sy);
-            fichero = email;
-            sy = GB.Direc + @"\cltfn" + GB.Comun + GB.DBformat;
-            sz = GB.Direc;
-            fichero.OpenFile(sy, sz);
+            ges10.OpenFile(GB.Direc + @"\ges10" + GB.Comun + GB.DBformat, GB.Direc);
+            repcl.OpenFile(GB.Direc + @"\repcl" + GB.Comun + GB.DBformat, GB.Direc);
+            repem.OpenFile(GB.Direc + @"\repem" + GB.Comun + GB.DBformat, GB.Direc);
+            repar.OpenFile(GB.Direc + @"\repa2" + GB.Comun + GB.DBformat, GB.Direc);
+            ppagv.OpenFile(GB.Direc + @"\ppagv" + GB.Comun + GB.DBformat, GB.Direc);
+            cltfn.OpenFile(GB.Direc + @"\cltfn" + GB.Comun + GB.DBformat, GB.Direc);
 
             // parametrosEmail (Parametros del correo saliente)
             string clemail = "", clusuario = "", clclave = "", clhost = "", clpuerto = "", clssl = "", clasunto = "", clcuerpo = "";
@@ -65,7 +47,7 @@ namespace RepartosNet
                 clpuerto = Strings.Trim(repem.get_Fields(@"puerto"));
                 clssl = Strings.Trim(repem.get_Fields(@"ssl"));
                 clasunto = Strings.Trim(repem.get_Fields(@"asunto"));
-                string filehtml = Convert.ToString(Strings.Trim(repem.get_Fields(@"cuerpo")));
+                string filehtml = Strings.Trim(repem.get_Fields(@"cuerpo"));
                 string valorclave = Strings.Trim(repem.get_Fields(@"clave"));
                 // The stored "clave" value goes through ConvertToPassword before it is used as the
                 // SMTP credential.
@@ -78,7 +60,7 @@ namespace RepartosNet
                     using var objreader = new System.IO.StreamReader(filehtml, System.Text.Encoding.Default, false);
                     clcuerpo = objreader.ReadToEnd();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -89,14 +71,14 @@ namespace RepartosNet
                 repem.CloseDB();
                 repar.CloseDB();
                 ppagv.CloseDB();
-                email.CloseDB();
+                cltfn.CloseDB();
                 MessageBox.Show(@"NO SE PUEDEN ENVIAR EMAILS SIN CONFIGURAR. ACUDA A LA OPCIÓN CONFIGURACION Y PARAMETRICE SU EMAIL DE SALIDA");
                 ges10 = null;
                 repar = null;
                 repem = null;
                 repcl = null;
                 ppagv = null;
-                email = null;
+                cltfn = null;
                 return;
             }
 
@@ -150,14 +132,14 @@ namespace RepartosNet
                     }
 
                     // Buscamos email de cliente y mandamos
-                    email.Filter("codigo = " + codigocliente);
-                    email.MoveFirst();
-                    while (!(email.Eof))
+                    cltfn.Filter("codigo = " + codigocliente);
+                    cltfn.MoveFirst();
+                    while (!(cltfn.Eof))
                     {
-                        string proceso = Strings.Trim(email.get_Fields(@"tipo"));
-                        if (proceso.Equals("email"))
+                        string tipocontacto = Strings.Trim(cltfn.get_Fields(@"tipo"));
+                        if (tipocontacto.Equals("email"))
                         {
-                            string departamento = Strings.Trim(email.get_Fields(@"departamento"));
+                            string departamento = Strings.Trim(cltfn.get_Fields(@"departamento"));
                             departamento = departamento.ToLower();
                             string sep = ";";
                             // Only contacts of tipo "email" whose department contains "reparto"
@@ -175,11 +157,11 @@ namespace RepartosNet
                                     sep = "; ";
                                 }
 
-                                mailtoSend = mailtoSend + sep + Strings.Trim(email.get_Fields(@"EMAIL TFNO ETC"));
+                                mailtoSend = mailtoSend + sep + Strings.Trim(cltfn.get_Fields(@"EMAIL TFNO ETC"));
                             }
                         }
 
-                        email.MoveNext();
+                        cltfn.MoveNext();
                     }
 
                     // With no delivery contact, the customer's general e-mail from ges10 is used.
@@ -248,8 +230,7 @@ namespace RepartosNet
                         // The last file listed is taken as the PDF. This relies on the folder
                         // holding only this delivery's output.
                         var folder = new System.IO.DirectoryInfo(FoldertosavePDF);
-                        var ss = folder.GetFiles();
-                        foreach (System.IO.FileInfo fi in ss)
+                        foreach (System.IO.FileInfo fi in folder.GetFiles())
                         {
                             tenemospdf = true;
                             nameFicheroPDF = fi.Name;
@@ -284,13 +265,9 @@ namespace RepartosNet
                                 mm.From = new MailAddress(clemail);
     // any string, but must be of the type (i.e user1;user2;user3)
                                 string[] emails = mailtoSend.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                                foreach (string address in emails)
                                 {
-                                    var withBlock = emails;
-                                    for (int i = 0, loopTo = withBlock.Length - 1; i <= loopTo; i++)
-                                    {
-                                        string address = withBlock[i];
-                                        mm.To.Add(address.Trim());
-                                    }
+                                    mm.To.Add(address.Trim());
                                 }
 
                                 mm.Body = clcuerpo;
@@ -321,14 +298,11 @@ namespace RepartosNet
                             repar.Update();
                         }
 
+                        // The folder is emptied whether or not a PDF was found, so the next
+                        // delivery's scan sees only its own file.
+                        foreach (System.IO.FileInfo fi in folder.GetFiles())
                         {
-                            // The folder is emptied whether or not a PDF was found, so the next
-                            // delivery's scan sees only its own file.
-                            var withBlock1 = folder.GetFiles();
-                            foreach (System.IO.FileInfo fi in withBlock1)
-                            {
-                                System.IO.File.Delete(fi.FullName);
-                            }
+                            System.IO.File.Delete(fi.FullName);
                         }
                     }
                 }
@@ -341,7 +315,7 @@ namespace RepartosNet
             repem.CloseDB();
             repar.CloseDB();
             ppagv.CloseDB();
-            email.CloseDB();
+            cltfn.CloseDB();
         }
     }
 }

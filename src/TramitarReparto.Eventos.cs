@@ -1,4 +1,3 @@
-using NSNFileControL;
 using System;
 using System.Data;
 using System.IO;
@@ -16,7 +15,7 @@ namespace RepartosNet
     /// Lógica de interacción para P_TramitarReparto.xaml
     /// </summary>
     /// 
-    public partial class TramitarReparto : Page, System.Windows.Markup.IComponentConnector
+    public partial class TramitarReparto : Page
     {
         private void TestProcesos(string proceso)
         {
@@ -108,10 +107,9 @@ namespace RepartosNet
             catch { }
         }
 
-        public void printDG(DataGrid dataGrid, string title)
+        public void printDG(DataGrid dgGrid, string title)
         {
             //Creacion del documento e inicializacion
-            DataGrid dgGrid = dataGrid;
             #region
             foreach (DataGridColumn column in dgGrid.Columns)
             {

@@ -15,29 +15,25 @@ namespace RepartosNet {
             LockButton(Botprint, false);
             LockButton(Botmoverpendiente, false);
             Clgrid0.ItemsSource = null;
-            int nfiltro = 0;
             // Pending means proceso = '0'; each entry of GBpr.Filterdat is joined with "and", so
             // entries must be ready-made filter expressions.
             string filtro = "proceso = '0'";
             if (GBpr.Filterdat.Count > 0) {
                 foreach (string filtdat in GBpr.Filterdat) {
                     filtro = filtro + " and " + filtdat;
-                    nfiltro++;
                 }
                 // The three file handles are separate instances of the same COM class, so the
                 // route and carrier lookups can refilter without disturbing the cursor over the
                 // pending orders.
-                NSNFileControL.NSFile transportis = new NSNFileControL.NSFile();
+                NSNFileControL.NSFile repartos = new NSNFileControL.NSFile();
                 NSNFileControL.NSFile trasdescrip = new NSNFileControL.NSFile();
                 NSNFileControL.NSFile rutdescrip = new NSNFileControL.NSFile();
-                transportis.OpenFile(GB.Direc + @"\repa2" + GB.Comun + @".nsd", GB.Direc);
-                transportis.Filter(filtro);
-                if (transportis.RecordCount > 0) {
-                    transportis.MoveFirst();
+                repartos.OpenFile(GB.Direc + @"\repa2" + GB.Comun + @".nsd", GB.Direc);
+                repartos.Filter(filtro);
+                if (repartos.RecordCount > 0) {
+                    repartos.MoveFirst();
                     int i = 0;
-                    System.Windows.Controls.DataGrid appGrid = new System.Windows.Controls.DataGrid();
                     System.Data.DataTable dt = new System.Data.DataTable();
-                    appGrid = Clgrid0;
                     dt.Columns.Add("orden");
                     dt.Columns.Add("codigo");
                     dt.Columns.Add("nombre");
@@ -52,19 +48,18 @@ namespace RepartosNet {
                     dt.Columns.Add("desruta");
                     dt.Columns.Add("reparto");
                     dt.Columns.Add("desreparto");
-                    dynamic Util = new NSGUTIL.Util();
                     trasdescrip.OpenFile(GB.Direc + @"\trans" + GB.Comun + @".nsd", GB.Direc);
                     trasdescrip.Filter("");
                     rutdescrip.OpenFile(GB.Direc + @"\repzo" + GB.Comun + @".nsd", GB.Direc);
                     rutdescrip.Filter("");
-                    // The loop walks by count, so transportis must not be refiltered inside it; i
+                    // The loop walks by count, so repartos must not be refiltered inside it; i
                     // also becomes the 1-based "orden" value shown in the grid.
-                    while (i < transportis.RecordCount) {
+                    while (i < repartos.RecordCount) {
                         i = i + 1;
                         string rutdes = "";
                         // The route code is put into the filter unquoted, so it is expected to be
                         // numeric; with no match the description stays empty.
-                        rutdescrip.Filter("codigo = " + transportis.get_Fields("ruta"));
+                        rutdescrip.Filter("codigo = " + repartos.get_Fields("ruta"));
                         rutdescrip.MoveFirst();
                         if (rutdescrip.RecordCount > 0) {
                             rutdes = rutdescrip.get_Fields("nombre");
@@ -72,26 +67,24 @@ namespace RepartosNet {
                         string repdes = "";
                         // Unlike the route lookup, no MoveFirst is issued before reading the
                         // carrier name.
-                        trasdescrip.Filter("codigo = " + transportis.get_Fields("transportista"));
+                        trasdescrip.Filter("codigo = " + repartos.get_Fields("transportista"));
                         if (trasdescrip.RecordCount > 0) {
                             repdes = trasdescrip.get_Fields("nombre");
                         }
                         // Builds "address,town,province" from trimmed parts, e.g. "Main St
                         // 4,Lugo,Lugo"; the commas remain even when a part is blank.
-                        string direccion = Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("direccion")) + ",";
-                        string poblacion = direccion + Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("poblacion")) + ",";
-                        string provincia = poblacion + Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("provincia"));
+                        string direccion = Microsoft.VisualBasic.Strings.Trim(repartos.get_Fields("direccion")) + "," + Microsoft.VisualBasic.Strings.Trim(repartos.get_Fields("poblacion")) + "," + Microsoft.VisualBasic.Strings.Trim(repartos.get_Fields("provincia"));
                         // The document column joins type and number with no separator, e.g. "A"
                         // and "123" become "A123".
-                        dt.Rows.Add(i, transportis.get_Fields("cuenta cliente"), transportis.get_Fields("nombre cliente"), provincia, Microsoft.VisualBasic.Strings.Trim(transportis.get_Fields("telefonos")), transportis.get_Fields("tipo") + transportis.get_Fields("documento"), transportis.get_Fields("fecha documento"), transportis.get_Fields("fecha entrega"), transportis.get_Fields("hora entrega"), transportis.get_Fields("comentario"), transportis.get_Fields("ruta"), rutdes, transportis.get_Fields("transportista"), repdes);
-                        transportis.MoveNext();
+                        dt.Rows.Add(i, repartos.get_Fields("cuenta cliente"), repartos.get_Fields("nombre cliente"), direccion, Microsoft.VisualBasic.Strings.Trim(repartos.get_Fields("telefonos")), repartos.get_Fields("tipo") + repartos.get_Fields("documento"), repartos.get_Fields("fecha documento"), repartos.get_Fields("fecha entrega"), repartos.get_Fields("hora entrega"), repartos.get_Fields("comentario"), repartos.get_Fields("ruta"), rutdes, repartos.get_Fields("transportista"), repdes);
+                        repartos.MoveNext();
                     }
                     trasdescrip.CloseDB();
                     rutdescrip.CloseDB();
-                    appGrid.ItemsSource = System.Data.DataTableExtensions.AsDataView(dt);
+                    Clgrid0.ItemsSource = System.Data.DataTableExtensions.AsDataView(dt);
                     LockButton(Botmoverpendiente, true);
                 }
-                transportis.CloseDB();
+                repartos.CloseDB();
             }
         }
     }

@@ -1,11 +1,7 @@
-using FontAwesome.WPF;
-using MahApps.Metro.IconPacks;
-using MySql.Data.MySqlClient;
 using NSNFileControL;
 using RepartosNet.Windows;
 using System;
 using System.Data;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -52,7 +48,7 @@ namespace RepartosNet
         private Task Pasar_Procesos(string aProceso="")
         {
             
-            string idreparto = ""; string desreparto = "";string numdocum;
+            string imagen = ""; string codproceso = "";string numdocum;
 
             // Aquí todo lo relacionado a modificar los repartos de pendientes a otro estado
             switch (aProceso)
@@ -60,13 +56,13 @@ namespace RepartosNet
                     // Any code not listed here, including "0", leaves both values empty, so the
                     // grid row gets empty stage text and image.
                     case "E": // En Reparto
-                        desreparto = GBpr.procesoEnReparto; idreparto = GBpr.imagenEnReparto;
+                        codproceso = GBpr.procesoEnReparto; imagen = GBpr.imagenEnReparto;
                         break;
                     case "C": //Completados
-                        desreparto = GBpr.procesoCompletos;idreparto = GBpr.imagenCompletos;
+                        codproceso = GBpr.procesoCompletos;imagen = GBpr.imagenCompletos;
                         break;
                     case "F": // Finalizados
-                        desreparto = GBpr.procesoFinalizados; idreparto = GBpr.imagenFinalizados;
+                        codproceso = GBpr.procesoFinalizados; imagen = GBpr.imagenFinalizados;
                         break;
                 
                 }
@@ -103,8 +99,8 @@ namespace RepartosNet
             {
              
                 //se cambia el reparto en el dataview en el campo proceso1 y proceso
-                itemSelected.Row["procesoid"] = desreparto; 
-                itemSelected.Row["proceso"] = idreparto;                
+                itemSelected.Row["procesoid"] = codproceso; 
+                itemSelected.Row["proceso"] = imagen;                
 
                 //se cambia el reparto en el campo proceso en la db
                 numdocum = itemSelected.Row["documento"].ToString();
@@ -179,7 +175,7 @@ namespace RepartosNet
                     // Se actualiza en la lista repalistar
                     if (repalistar.RecordCount > 0)
                     {
-                        repalistar.MoveFirst();int backmark= repalistar.get_BookMark();
+                        repalistar.MoveFirst();
                         repalistar.Edit();
 
                         if (strtransp != "") {
@@ -371,7 +367,7 @@ namespace RepartosNet
                                 repfin.set_Fields(z, strvarvalor);
                                 break;
                             default:
-                                strvarvalor = (string)(Strings.Trim(rep.get_Fields(z)));
+                                strvarvalor = Strings.Trim(rep.get_Fields(z));
                                 repfin.set_Fields(z, strvarvalor);
                                 break;
 
@@ -381,8 +377,7 @@ namespace RepartosNet
                     repfin.Update();                    
                     // Only the record at the current position is copied and deleted, even if the
                     // filter matched more than one.
-                    int regtodelete = rep.get_BookMark();
-                    rep.Delete(ref regtodelete);
+                    rep.Delete(rep.get_BookMark());
                 }
             }
             rep.CloseDB();

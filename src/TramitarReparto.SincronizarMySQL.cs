@@ -1,17 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Threading;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
-using System.Windows.Interop;
 using MySql.Data.MySqlClient;
-using System.Data;
-using MahApps.Metro.IconPacks;
-using Microsoft.CSharp;
 using Microsoft.VisualBasic;
 
 namespace RepartosNet {
@@ -29,15 +20,12 @@ namespace RepartosNet {
             // Set before the files and connection are opened so the guard above takes effect for
             // the whole run.
             stopSync = true;
-            NSNFileControL.NSFile CsFile = this.RepartoDB;
-            string SiccFile = GB.Direc + "\\repa2" + GB.Comun + GB.DBformat;
-            string Direc = GB.Direc;
-            CsFile.OpenFile(ref SiccFile, ref Direc);
+            this.RepartoDB.OpenFile(GB.Direc + "\\repa2" + GB.Comun + GB.DBformat, GB.Direc);
 
             string myConnectionString = "Server=" + DbHost + "; Database=" + DbName + "; Uid=" + DbUser + "; Pwd=" + DbPass + "";
             MySqlConnection conn = new MySqlConnection();
             conn.ConnectionString = myConnectionString;
-            bool rpvalle = false;
+            bool existe = false;
             // Limits the walk to records in process 'E' or 'F', the same two states the cleanup
             // pass below treats as still pending.
             this.RepartoDB.Filter("proceso => 'E' and proceso <= 'F'");
@@ -45,26 +33,22 @@ namespace RepartosNet {
             // A second handle on the same file, so filtering it by docid does not disturb the
             // filter and cursor of RepartoDB while it is being walked.
             NSNFileControL.NSFile StateDB = new NSNFileControL.NSFile();
-            NSNFileControL.NSFile CsFile2 = StateDB;
-            SiccFile = GB.Direc + "\\repa2" + GB.Comun + GB.DBformat;
-            Direc = GB.Direc;
-            CsFile2.OpenFile(ref SiccFile, ref Direc);
+            StateDB.OpenFile(GB.Direc + "\\repa2" + GB.Comun + GB.DBformat, GB.Direc);
             List<string> borrarde = new List<string>();
             List<string> editarde = new List<string>();
             conn.Open();
             int clinea = 0;
-            int maxlinea = this.RepartoDB.RecordCount;
             while (!this.RepartoDB.Eof)
             {
                 // Remote key is the trimmed type plus document number, e.g. tipo "A " and
                 // documento " 123" give "A123".
-                string docid = (dynamic)Strings.Trim((string)this.RepartoDB.get_Fields("tipo")) + (dynamic)Strings.Trim((string)this.RepartoDB.get_Fields("documento"));
+                string docid = Strings.Trim(this.RepartoDB.get_Fields("tipo")) + Strings.Trim(this.RepartoDB.get_Fields("documento"));
                 string importe = "";
                 // The amount is sent only when valued delivery is active; otherwise an empty
                 // string is stored.
                 if (GBpr.ActivREpartoValorado)
                 {
-                    importe = (dynamic)this.RepartoDB.get_Fields("importe");
+                    importe = this.RepartoDB.get_Fields("importe");
                 }
                 try
                 {
@@ -87,15 +71,15 @@ namespace RepartosNet {
                     if (result > 0)
                     {
 
-                        rpvalle = true;
+                        existe = true;
                     }
                     else
                     {
-                        rpvalle = false;
+                        existe = false;
 
                     }
 
-                    if (rpvalle == false)
+                    if (existe == false)
                     {
                         // Reopened again so the reader from the count query does not block the
                         // insert.
@@ -107,46 +91,46 @@ namespace RepartosNet {
                         cmd2.Parameters.AddWithValue("?docid", docid);
                         cmd2.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
 
-                        cmd2.Parameters.AddWithValue("?procesoid", (dynamic)this.RepartoDB.get_Fields("proceso"));
+                        cmd2.Parameters.AddWithValue("?procesoid", this.RepartoDB.get_Fields("proceso"));
 
-                        cmd2.Parameters.AddWithValue("?fdocumento", (dynamic)this.RepartoDB.get_Fields("fecha documento"));
+                        cmd2.Parameters.AddWithValue("?fdocumento", this.RepartoDB.get_Fields("fecha documento"));
 
-                        cmd2.Parameters.AddWithValue("?fentrega", (dynamic)this.RepartoDB.get_Fields("fecha entrega"));
+                        cmd2.Parameters.AddWithValue("?fentrega", this.RepartoDB.get_Fields("fecha entrega"));
 
-                        cmd2.Parameters.AddWithValue("?hentrega", (dynamic)this.RepartoDB.get_Fields("hora entrega"));
+                        cmd2.Parameters.AddWithValue("?hentrega", this.RepartoDB.get_Fields("hora entrega"));
 
-                        cmd2.Parameters.AddWithValue("?comentario", (dynamic)this.RepartoDB.get_Fields("comentario"));
-                        cmd2.Parameters.AddWithValue("?rutaid", (dynamic)this.RepartoDB.get_Fields("ruta"));
+                        cmd2.Parameters.AddWithValue("?comentario", this.RepartoDB.get_Fields("comentario"));
+                        cmd2.Parameters.AddWithValue("?rutaid", this.RepartoDB.get_Fields("ruta"));
 
-                        cmd2.Parameters.AddWithValue("?ruta", (dynamic)this.RepartoDB.get_Fields("nombre ruta"));
+                        cmd2.Parameters.AddWithValue("?ruta", this.RepartoDB.get_Fields("nombre ruta"));
 
-                        cmd2.Parameters.AddWithValue("?zonaid", (dynamic)this.RepartoDB.get_Fields("zona"));
+                        cmd2.Parameters.AddWithValue("?zonaid", this.RepartoDB.get_Fields("zona"));
 
-                        cmd2.Parameters.AddWithValue("?zona", (dynamic)this.RepartoDB.get_Fields("nombre zona"));
+                        cmd2.Parameters.AddWithValue("?zona", this.RepartoDB.get_Fields("nombre zona"));
 
-                        cmd2.Parameters.AddWithValue("?repartidorid", (dynamic)this.RepartoDB.get_Fields("transportista"));
+                        cmd2.Parameters.AddWithValue("?repartidorid", this.RepartoDB.get_Fields("transportista"));
 
-                        cmd2.Parameters.AddWithValue("?repartidor", (dynamic)this.RepartoDB.get_Fields("nombre transp"));
+                        cmd2.Parameters.AddWithValue("?repartidor", this.RepartoDB.get_Fields("nombre transp"));
 
-                        cmd2.Parameters.AddWithValue("?codcliente", (dynamic)this.RepartoDB.get_Fields("cuenta cliente"));
+                        cmd2.Parameters.AddWithValue("?codcliente", this.RepartoDB.get_Fields("cuenta cliente"));
 
-                        cmd2.Parameters.AddWithValue("?nomcliente", (dynamic)this.RepartoDB.get_Fields("nombre cliente"));
+                        cmd2.Parameters.AddWithValue("?nomcliente", this.RepartoDB.get_Fields("nombre cliente"));
 
-                        cmd2.Parameters.AddWithValue("?dircliente", (dynamic)this.RepartoDB.get_Fields("direccion"));
+                        cmd2.Parameters.AddWithValue("?dircliente", this.RepartoDB.get_Fields("direccion"));
 
-                        cmd2.Parameters.AddWithValue("?pobcliente", (dynamic)this.RepartoDB.get_Fields("poblacion"));
+                        cmd2.Parameters.AddWithValue("?pobcliente", this.RepartoDB.get_Fields("poblacion"));
 
-                        cmd2.Parameters.AddWithValue("?procliente", (dynamic)this.RepartoDB.get_Fields("provincia"));
+                        cmd2.Parameters.AddWithValue("?procliente", this.RepartoDB.get_Fields("provincia"));
 
-                        cmd2.Parameters.AddWithValue("?paicliente", (dynamic)this.RepartoDB.get_Fields("pais"));
+                        cmd2.Parameters.AddWithValue("?paicliente", this.RepartoDB.get_Fields("pais"));
 
-                        cmd2.Parameters.AddWithValue("?cpocliente", (dynamic)this.RepartoDB.get_Fields("c.postal"));
+                        cmd2.Parameters.AddWithValue("?cpocliente", this.RepartoDB.get_Fields("c.postal"));
 
-                        cmd2.Parameters.AddWithValue("?telcliente", (dynamic)this.RepartoDB.get_Fields("telefonos"));
+                        cmd2.Parameters.AddWithValue("?telcliente", this.RepartoDB.get_Fields("telefonos"));
 
-                        cmd2.Parameters.AddWithValue("?emacliente", (dynamic)this.RepartoDB.get_Fields("email"));
+                        cmd2.Parameters.AddWithValue("?emacliente", this.RepartoDB.get_Fields("email"));
 
-                        cmd2.Parameters.AddWithValue("?contacto", (dynamic)this.RepartoDB.get_Fields("contacto"));
+                        cmd2.Parameters.AddWithValue("?contacto", this.RepartoDB.get_Fields("contacto"));
 
                         // Confirmation fields start empty; they are filled on the remote side and
                         // copied back by the branch below on a later run.
@@ -174,7 +158,7 @@ namespace RepartosNet {
                         string procid = "";
                         while (rd.Read())
                         {
-                            bool escapemysql = false;
+                            bool copiar = false;
                             entrega = rd.GetString("nomentregado").Trim();
                             procid = rd.GetString("procesoid").Trim();
                             // A remote confirmation is copied back only when the delivery is
@@ -182,32 +166,30 @@ namespace RepartosNet {
                             // name.
                             if (procid.Equals("F"))
                             {
-                                escapemysql = true;
+                                copiar = true;
                             }
                             if (entrega != "" && procid.Equals("E"))
                             {
-                                escapemysql = true;
+                                copiar = true;
                             }
 
-                            if (escapemysql.Equals(true))
+                            if (copiar)
                             {
                                 StateDB.Filter("\\2\\" + docid);
                                 if (StateDB.RecordCount > 0)
                                 {
-                                    string val = rd.GetString("nomentregado").Trim();
-                                    string val2 = rd.GetString("obsentregado").Trim();
                                     // Remote values overwrite the local confirmation fields,
                                     // including proceso, so a delivery finished remotely becomes
                                     // 'F' locally.
                                     StateDB.Edit();
-                                    StateDB.set_Fields("fecha recibi", (object)rd.GetString("fentregado").Trim());
-                                    StateDB.set_Fields("hora recibi", (object)rd.GetString("hentregado").Trim());
-                                    StateDB.set_Fields("nombre recibi", (object)val);
-                                    StateDB.set_Fields("dni recibi", (object)rd.GetString("nifentregado").Trim());
-                                    StateDB.set_Fields("obs recibi", (object)val2);
-                                    StateDB.set_Fields("firma", (object)rd.GetString("firma").Trim());
-                                    StateDB.set_Fields("proceso", (object)rd.GetString("procesoid").Trim());
-                                    StateDB.set_Fields("orden grid", (object)rd.GetString("ordenentrega").Trim());
+                                    StateDB.set_Fields("fecha recibi", rd.GetString("fentregado").Trim());
+                                    StateDB.set_Fields("hora recibi", rd.GetString("hentregado").Trim());
+                                    StateDB.set_Fields("nombre recibi", rd.GetString("nomentregado").Trim());
+                                    StateDB.set_Fields("dni recibi", rd.GetString("nifentregado").Trim());
+                                    StateDB.set_Fields("obs recibi", rd.GetString("obsentregado").Trim());
+                                    StateDB.set_Fields("firma", rd.GetString("firma").Trim());
+                                    StateDB.set_Fields("proceso", rd.GetString("procesoid").Trim());
+                                    StateDB.set_Fields("orden grid", rd.GetString("ordenentrega").Trim());
                                     StateDB.Update();
                                 }
                             }
@@ -238,10 +220,10 @@ namespace RepartosNet {
             {
                 // Cleanup pass: every remote docid for this licence is checked against the local
                 // file.
-                string hssql2 = $"SELECT docid FROM repartos_ptes WHERE licencia=?licencia";
-                MySqlCommand hmd2 = new MySqlCommand(hssql2, conn);
-                hmd2.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
-                MySqlDataReader rd2 = hmd2.ExecuteReader();
+                string sqldocids = $"SELECT docid FROM repartos_ptes WHERE licencia=?licencia";
+                MySqlCommand cmddocids = new MySqlCommand(sqldocids, conn);
+                cmddocids.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
+                MySqlDataReader rd2 = cmddocids.ExecuteReader();
                 while (rd2.Read())
                 {
                     // Pads to 11 characters to match the local key format, e.g. "A123" becomes
@@ -250,7 +232,7 @@ namespace RepartosNet {
                     this.RepartoDB.Filter("\\2\\" + docid);
                     if (this.RepartoDB.RecordCount > 0)
                     {
-                        string estadofd = (dynamic)this.RepartoDB.get_Fields("proceso");
+                        string estadofd = this.RepartoDB.get_Fields("proceso");
 
                         // Still pending locally, so the remote row is kept.
                         if (estadofd.Equals("E") || estadofd.Equals("F"))
@@ -291,13 +273,13 @@ namespace RepartosNet {
                 conn.Open();
                 for (int i = 0; i < borrarde.Count; i++)
                 {
-                    string hxsql3 = $"DELETE FROM repartos_ptes WHERE licencia=?licencia AND docid=?docid";
-                    MySqlCommand hmd3 = new MySqlCommand(hxsql3, conn);
-                    hmd3.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
+                    string sqlborrar = $"DELETE FROM repartos_ptes WHERE licencia=?licencia AND docid=?docid";
+                    MySqlCommand cmdborrar = new MySqlCommand(sqlborrar, conn);
+                    cmdborrar.Parameters.AddWithValue("?licencia", GB.LicenciaZalterio);
                     // Trimmed to remove the padding added during the check, since remote docids
                     // are stored without it.
-                    hmd3.Parameters.AddWithValue("?docid", borrarde[i].Trim());
-                    hmd3.ExecuteNonQuery();
+                    cmdborrar.Parameters.AddWithValue("?docid", borrarde[i].Trim());
+                    cmdborrar.ExecuteNonQuery();
                 }
             }
 

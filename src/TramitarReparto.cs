@@ -1,25 +1,12 @@
 using MahApps.Metro.IconPacks;
-using MySql.Data.MySqlClient;
 using NSNFileControL;
-using System;
 using System.Collections.Generic;
-using System.Data.Common;
-using System.Linq.Expressions;
-using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using Uri = System.Uri;
-
-#pragma warning disable CS0618
-#pragma warning disable CS1998
 
 namespace RepartosNet
 {
-    public partial class TramitarReparto : Page, System.Windows.Markup.IComponentConnector
+    public partial class TramitarReparto : Page
     {
         public PackIconMaterialDesign IconoIncompleto
         {
