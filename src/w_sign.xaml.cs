@@ -1,23 +1,16 @@
 namespace RepartosNet;
 
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using FontAwesome.WPF;
-using MahApps.Metro.IconPacks;
-using MySql.Data.MySqlClient;
 using Microsoft.VisualBasic;
 using NSNFileControL;
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
 
-public partial class ViewSign : Window, System.Windows.Markup.IComponentConnector
+public partial class ViewSign : Window
 {
 	private string NameTablaFound { get; set; }
 
@@ -48,15 +41,15 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 
 	private void SetEditarFirma()
 	{
-		string sz = GBbas.SetBuscarFicheros("Ficheros Imagen(*.jpg;*.png|*.jpg;*.png");
+		string ruta = GBbas.SetBuscarFicheros("Ficheros Imagen(*.jpg;*.png|*.jpg;*.png");
 		// Cancelling the file dialog leaves the current image and the Save button unchanged.
-		if (string.IsNullOrEmpty(sz)) {
+		if (string.IsNullOrEmpty(ruta)) {
 			return;
 		}
 		BotSaveSign.Visibility = Visibility.Visible;
 		BitmapImage bitmapImage = new BitmapImage();
 		bitmapImage.BeginInit();
-		bitmapImage.UriSource = new Uri(sz, UriKind.RelativeOrAbsolute);
+		bitmapImage.UriSource = new Uri(ruta, UriKind.RelativeOrAbsolute);
 		bitmapImage.EndInit();
 		ImgFirma.Source = bitmapImage;
 		ImgFirma.Stretch = Stretch.Uniform;
@@ -64,45 +57,34 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 
 	private void SetGrabarDatosFirma()
 	{
-		BitmapImage bitmapImage = new BitmapImage();
-		string text = "";
+		string firma = "";
 		// The signature is re-encoded as BMP before Base64, so the stored field holds BMP bytes
 		// whether the picked file was JPG or PNG.
 		BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
 		if (ImgFirma.Source != null) {
 			byte[] array = ImageSourceToBytes(bmpBitmapEncoder, ImgFirma.Source);
-			text = System.Convert.ToBase64String(array);
+			firma = System.Convert.ToBase64String(array);
 		}
-		NSFile nSFile = new NSFile();
+		NSFile fichero = new NSFile();
 		// NameTablaFound is set only by BuscarFirma during Initialized, so saving writes to the
 		// same table the record was read from.
-		string text2 = GB.Direc + "\\" + NameTablaFound + GB.Comun + GB.DBformat;
-		string text3 = GB.Direc;
-		nSFile.OpenFile(ref text2, ref text3);
-		nSFile.Filter("\\2\\" + GBpr.NumeroDocReparto);
+		fichero.OpenFile(GB.Direc + "\\" + NameTablaFound + GB.Comun + GB.DBformat, GB.Direc);
+		fichero.Filter("\\2\\" + GBpr.NumeroDocReparto);
 		// With no matching record nothing is written: the user is told so, and the data stays
 		// on screen to be saved again.
-		if (nSFile.RecordCount > 0) {
-			nSFile.Edit();
-			object fieldName = "nombre recibi";
-			object fieldValue = clName.Text.Trim();
-			nSFile.set_Fields(ref fieldName, ref fieldValue);
-			fieldName = "dni recibi";
-			fieldValue = clDNI.Text.Trim();
-			nSFile.set_Fields(ref fieldName, ref fieldValue);
-			fieldName = "obs recibi";
-			fieldValue = clNotas.Text.Trim();
-			nSFile.set_Fields(ref fieldName, ref fieldValue);
-			fieldName = "firma";
-			fieldValue = text;
-			nSFile.set_Fields(ref fieldName, ref fieldValue);
-			nSFile.Update();
+		if (fichero.RecordCount > 0) {
+			fichero.Edit();
+			fichero.set_Fields("nombre recibi", clName.Text.Trim());
+			fichero.set_Fields("dni recibi", clDNI.Text.Trim());
+			fichero.set_Fields("obs recibi", clNotas.Text.Trim());
+			fichero.set_Fields("firma", firma);
+			fichero.Update();
 		} else {
-			nSFile.CloseDB();
+			fichero.CloseDB();
 			MessageBox.Show("No se ha encontrado el reparto " + GBpr.NumeroDocReparto + ". No se ha grabado.", "Nota", MessageBoxButton.OK, MessageBoxImage.Hand);
 			return;
 		}
-		nSFile.CloseDB();
+		fichero.CloseDB();
 		BotSaveSign.Visibility = Visibility.Collapsed;
 		MessageBox.Show("Firma y Edición corregida", "Nota", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 		clFecha.IsEnabled = false;
@@ -124,25 +106,18 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 		else {
 			NameTablaFound = "repa2";
 		}
-		NSFile nSFile = new NSFile();
-		string text2 = GB.Direc + "\\" + NameTablaFound + GB.Comun + GB.DBformat;
-		string text3 = GB.Direc;
-		nSFile.OpenFile(ref text2, ref text3);
-		nSFile.Filter("\\2\\" + GBpr.NumeroDocReparto);
-		nSFile.MoveFirst();
-		string text = "";
-		if (nSFile.RecordCount > 0) {
-			object fieldName = "nombre recibi";
-			clName.Text = Strings.Trim(nSFile.get_Fields(ref fieldName));
-			fieldName = "dni recibi";
-			clDNI.Text = Strings.Trim(nSFile.get_Fields(ref fieldName));
-			fieldName = "fecha recibi";
+		NSFile fichero = new NSFile();
+		fichero.OpenFile(GB.Direc + "\\" + NameTablaFound + GB.Comun + GB.DBformat, GB.Direc);
+		fichero.Filter("\\2\\" + GBpr.NumeroDocReparto);
+		fichero.MoveFirst();
+		string firma = "";
+		if (fichero.RecordCount > 0) {
+			clName.Text = Strings.Trim(fichero.get_Fields("nombre recibi"));
+			clDNI.Text = Strings.Trim(fichero.get_Fields("dni recibi"));
 			// Date and time share one box separated by two spaces, e.g. "date  time".
-			dynamic fecha = Strings.Trim(nSFile.get_Fields(ref fieldName)) + "  ";
-			fieldName = "hora recibi";
-			clFecha.Text = fecha + Strings.Trim(nSFile.get_Fields(ref fieldName));
-			fieldName = "obs recibi";
-			clNotas.Text = Strings.Trim(nSFile.get_Fields(ref fieldName));
+			string fecha = Strings.Trim(fichero.get_Fields("fecha recibi")) + "  ";
+			clFecha.Text = fecha + Strings.Trim(fichero.get_Fields("hora recibi"));
+			clNotas.Text = Strings.Trim(fichero.get_Fields("obs recibi"));
 			// Fields are locked only when a record exists; otherwise they stay editable.
 			clFecha.IsEnabled = false;
 			clName.IsEnabled = false;
@@ -152,17 +127,17 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 			clName.Opacity = 0.5;
 			clDNI.Opacity = 0.5;
 			clNotas.Opacity = 0.5;
-			fieldName = "firma";
-			text = nSFile.get_Fields(ref fieldName);
+			firma = fichero.get_Fields("firma");
 		}
-		nSFile.CloseDB();
-		// Text stays empty when no record matched, and the length check below then skips decoding.
-		if ((text == null)) {
+		fichero.CloseDB();
+		// The signature stays empty when no record matched, and the length check below then skips
+		// decoding.
+		if ((firma == null)) {
 			return;
 		}
 		try {
-			if (text.Trim().Length > 0) {
-				byte[] buffer = System.Convert.FromBase64String(text);
+			if (firma.Trim().Length > 0) {
+				byte[] buffer = System.Convert.FromBase64String(firma);
 				BitmapImage bitmapImage = new BitmapImage();
 				bitmapImage.BeginInit();
 				// The stream is decoded here; if the stored Base64 is malformed or not an image,
@@ -197,7 +172,7 @@ public partial class ViewSign : Window, System.Windows.Markup.IComponentConnecto
 		// disconnects it.
 		switch (button.Name.ToLower()) {
 			case "botnewsign":
-				string text = GB.SetBuscarFicheros("Imagen, Firma o Foto|*.jpg;*.png;*.gif");
+				GB.SetBuscarFicheros("Imagen, Firma o Foto|*.jpg;*.png;*.gif");
 				break;
 			case "botsavesign":
 				SetGrabarDatosFirma();

@@ -71,8 +71,6 @@ namespace NSNFileControL
             return true;
         }
 
-        public bool OpenFile(ref string fichero, ref string directorio) => OpenFile(fichero, directorio);
-
         /// <summary>
         /// Relee el fichero y deja el cursor en el primer registro que cumple: "" = todos;
         /// "\N\valor" = clave del índice N igual a valor (sin blancos finales); si no, condiciones
@@ -107,8 +105,6 @@ namespace NSNFileControL
             Cursor = 0;
         }
 
-        public void Sort(ref string campos) => Sort(campos);
-
         public void MoveFirst() => Cursor = 0;
 
         public void MoveNext()
@@ -123,11 +119,7 @@ namespace NSNFileControL
             return Actual < 0 ? "" : Registros[Actual][posicion];
         }
 
-        public string get_Fields(ref object campo) => get_Fields(campo);
-
         public int get_FieldType(short campo) => Campos[campo].Tipo;
-
-        public int get_FieldType(ref short campo) => get_FieldType(campo);
 
         public void Edit()
         {
@@ -146,8 +138,6 @@ namespace NSNFileControL
             int posicion = Posicion(campo);
             Buffer[posicion] = Formatear(posicion, Convert.ToString(valor));
         }
-
-        public void set_Fields(ref object campo, ref object valor) => set_Fields(campo, valor);
 
         /// <summary>Graba el registro de Edit o AddNew, releyendo antes el fichero.</summary>
         public void Update()
