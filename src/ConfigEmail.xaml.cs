@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
-using MySql.Data.MySqlClient;
 using RepartosNet.Windows;
 
 namespace RepartosNet
@@ -56,10 +55,10 @@ namespace RepartosNet
                 DbfReparto.AddNew();
             }
             string clave = "";
-            string clave64 = "";
+            string clavecodificada = "";
             string ssl = "";
             clave = clClave.Password.ToString();
-            clave64 = ConvertToPassword(clave,true);
+            clavecodificada = ConvertToPassword(clave,true);
             if (botSSL.IsChecked==true)
             {
                 ssl = "S";
@@ -71,7 +70,7 @@ namespace RepartosNet
             DbfReparto.set_Fields("asunto", clAsunto.Text.Trim());
             DbfReparto.set_Fields("host", clHost.Text.Trim());
             DbfReparto.set_Fields("puerto", clPuerto.Text.Trim());
-            DbfReparto.set_Fields("clave", clave64);
+            DbfReparto.set_Fields("clave", clavecodificada);
             DbfReparto.set_Fields("cuerpo", clCuerpo.Text.Trim());
             DbfReparto.set_Fields("ssl", ssl);
             DbfReparto.Update();
@@ -194,16 +193,15 @@ namespace RepartosNet
         }
         private void Cambiar_Boton(Button boton, bool estadoactivo)
         {
-            var pB = boton;
             if (estadoactivo)
             {
-                pB.Opacity = 1.0;
-                pB.IsEnabled = true;
+                boton.Opacity = 1.0;
+                boton.IsEnabled = true;
             }
             else
             {
-                pB.Opacity = 0.5;
-                pB.IsEnabled = false;
+                boton.Opacity = 0.5;
+                boton.IsEnabled = false;
             }
         }
         public static int Mueve_Cursor(object sender, KeyEventArgs e,string firstcontrol, string lastcontrol)
@@ -251,7 +249,7 @@ namespace RepartosNet
         {
             TextBox txt;
             txt = sender as TextBox;
-            int IgnoreValue = 0, MaxValue = 0;
+            int tipo = 0, lgth = 0;
             string Nombre;
             Nombre = txt.Name.ToLower();
             switch (Nombre)
@@ -261,12 +259,12 @@ namespace RepartosNet
                 case "clclave":
                 case "clhost":
                 case "clasunto":
-                    IgnoreValue = 0;
-                    MaxValue = 90;
+                    tipo = 0;
+                    lgth = 90;
                     break;
                 case "clpuerto":
-                    IgnoreValue = 0;
-                    MaxValue = 10;
+                    tipo = 0;
+                    lgth = 10;
                     break;
             }
             int ret;
@@ -278,8 +276,8 @@ namespace RepartosNet
                 case 1:
                     return;
                 case 3:
-                    object focusedElement = e.OriginalSource as FrameworkElement;
-                    ((FrameworkElement)focusedElement).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                    var focusedElement = e.OriginalSource as FrameworkElement;
+                    focusedElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                     return;
                 case 100:
                     break;
@@ -293,7 +291,7 @@ namespace RepartosNet
                 string KeyPressed = new KeyConverter().ConvertToString(e.Key).Replace("NumPad","");
                 Lkutil u1 = new Lkutil();
                 bool value = false;
-                value = u1.PantX(txt, IgnoreValue, MaxValue, KeyPressed);
+                value = u1.PantX(txt, tipo, lgth, KeyPressed);
                 if (value)
                 {
                     e.Handled = true;

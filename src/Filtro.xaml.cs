@@ -32,31 +32,31 @@ namespace RepartosNet
         }
         private void Cl_KeyDown(object sender, KeyEventArgs e)
         {
-            TextBox boton = sender as TextBox;
-            int numinicial = 0;
-            int numfinal = 0;
-            string nom = boton.Name;
+            TextBox txt = sender as TextBox;
+            int tipo = 0;
+            int lgth = 0;
+            string nom = txt.Name;
             switch (nom)
             {
                 case "Cldfecha":
                 case "Clhfecha":
-                    numinicial = 5;
-                    numfinal = 8;
+                    tipo = 5;
+                    lgth = 8;
                     break;
                 case "Cldrepartidor":
                 case "Clhrepartidor":
-                    numinicial = 0;
-                    numfinal = 10;
+                    tipo = 0;
+                    lgth = 10;
                     break;
                 case "Cldzona":
                 case "Clhzona":
-                    numinicial = 0;
-                    numfinal = 2;
+                    tipo = 0;
+                    lgth = 2;
                     break;
                 case "Cldcliente":
                 case "Clhcliente":
-                    numinicial = 0;
-                    numfinal = 10;
+                    tipo = 0;
+                    lgth = 10;
                     break;
             }
             int result;
@@ -87,17 +87,17 @@ namespace RepartosNet
                 // passes just the digit to PantX.
                 String s1 = new KeyConverter().ConvertToString(e.Key).Replace("NumPad", "");
                 Lkutil ob = new Lkutil();
-                bool rs = ob.PantX(boton, numinicial, numfinal, s1);
+                bool rs = ob.PantX(txt, tipo, lgth, s1);
                 if (rs) { e.Handled = true; }
             }
         }
 
         private void Cl_GotFocus(object sender, RoutedEventArgs e)
         {
-            TextBox boton = sender as TextBox;
+            TextBox txt = sender as TextBox;
             // Selecting everything on focus, together with the clearing in Mueve_Cursor, makes the
             // first key typed replace the old value.
-            boton.SelectAll();
+            txt.SelectAll();
         }
 
 
@@ -266,14 +266,12 @@ namespace RepartosNet
         {
             Control boton = (Control)sender;
             TextBox txt_valor = sender as TextBox;
-            LnKUtil12.Util12 Bus;
             NSFile c;
             // The search is case-sensitive and matches the text inside the name, so "zona" covers
             // both the from and the to box. Only the boxes with a LostFocus handler reach this
             // method, so the date boxes never do.
             if (Strings.InStr(boton.Name, "zona", CompareMethod.Binary) > 0)
             {
-                Bus = new LnKUtil12.Util12();
                 c = new NSFile();
                 c.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
                 c.Filter("codigo = " + txt_valor.Text);
@@ -292,7 +290,6 @@ namespace RepartosNet
             }
             if (Strings.InStr(boton.Name, "repartidor", CompareMethod.Binary) > 0)
             {
-                Bus = new LnKUtil12.Util12();
                 c = new NSFile();
                 c.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                 c.Filter("codigo = " + txt_valor.Text);
@@ -312,7 +309,6 @@ namespace RepartosNet
                 // The customer code is reformatted before the lookup and written back into the
                 // box. The lookup and the stored filter then both use the same form.
                 txt_valor.Text = GBbas.Rellena_CodigoCliente(txt_valor.Text);
-                Bus = new LnKUtil12.Util12();
                 c = new NSFile();
                 c.OpenFile(GB.Direc + "\\ges10" + GB.Comun + ".nsd", GB.Direc);
                 c.Filter("codigo = " + txt_valor.Text);
@@ -337,16 +333,16 @@ namespace RepartosNet
         /// </summary>
         public static int Mueve_Cursor(object sender, KeyEventArgs e, String firstcontrol, String lastcontrol)
         {
-            TextBox boton = sender as TextBox;
+            TextBox txt = sender as TextBox;
             // Tab is handled here as well, so focus always moves forward by one control.
             if (e.Key == Key.Return || e.Key == Key.Down || e.Key == Key.Tab)
             {
-                if (boton.Name == lastcontrol && e.Key == Key.Down)
+                if (txt.Name == lastcontrol && e.Key == Key.Down)
                 {
                     e.Handled = true;
                     return 1;
                 }
-                else if (boton.Name == lastcontrol && e.Key == Key.Return)
+                else if (txt.Name == lastcontrol && e.Key == Key.Return)
                 {
                     e.Handled = true;
                     return 100;
@@ -362,7 +358,7 @@ namespace RepartosNet
             }
             else if (e.Key == Key.Up)
             {
-                if (boton.Name == firstcontrol)
+                if (txt.Name == firstcontrol)
                 {
                     e.Handled = true;
                     return 1;
@@ -381,12 +377,12 @@ namespace RepartosNet
             }
             else if (e.Key == Key.End)
             {
-                boton.SelectionStart = (boton.Text.Length);
+                txt.SelectionStart = (txt.Text.Length);
                 return 1;
             }
             else if (e.Key == Key.Home)
             {
-                boton.SelectionStart = 0;
+                txt.SelectionStart = 0;
                 return 1;
             }
             else
@@ -394,8 +390,8 @@ namespace RepartosNet
                 // IsSelectionActive is true while the box has focus. If the caret or selection
                 // then starts at 0, the text is wiped before the key goes on, so a key typed at
                 // the start replaces the whole value.
-                if (boton.IsSelectionActive)
-                { if (boton.SelectionStart == 0) { boton.Text = ""; } }
+                if (txt.IsSelectionActive)
+                { if (txt.SelectionStart == 0) { txt.Text = ""; } }
                 return 0;
             }
         }

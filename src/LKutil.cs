@@ -18,12 +18,12 @@ namespace RepartosNet
             {
                 case 90:
                     // Time mask. Only digits pass; anything else beeps and is blocked.
-                    int oandas = (int)(Strings.Asc(keyascii));
-                    if (oandas == 8)
+                    int asciihora = Strings.Asc(keyascii);
+                    if (asciihora == 8)
                     {
                         return true;
                     }
-                    if (oandas >= Strings.Asc("0") && oandas <= Strings.Asc("9"))
+                    if (asciihora >= Strings.Asc("0") && asciihora <= Strings.Asc("9"))
                     {
                         switch (ctrl.GetType().ToString())
                         { case "System.Windows.Controls.TextBox": nPos = (ctrl as TextBox).SelectionStart; cTex = (ctrl as TextBox).Text.Trim(); break; }
@@ -48,12 +48,12 @@ namespace RepartosNet
                     Console.Beep();
                     return true;
                 case 5:
-                    int oand = (int)(Strings.Asc(keyascii));
-                    if (oand == 8)
+                    int asciifecha = Strings.Asc(keyascii);
+                    if (asciifecha == 8)
                     {
                         return true;
                     }
-                    if (oand >= Strings.Asc("0") && oand <= Strings.Asc("9"))
+                    if (asciifecha >= Strings.Asc("0") && asciifecha <= Strings.Asc("9"))
                     {
                         switch (ctrl.GetType().ToString())
                         { case "System.Windows.Controls.TextBox": nPos = (ctrl as TextBox).SelectionStart; cTex = (ctrl as TextBox).Text.Trim(); break; }
@@ -74,7 +74,7 @@ namespace RepartosNet
                         {
                             try
                             {
-                                DateTime cFec = Convert.ToDateTime(cTex.Trim());
+                                Convert.ToDateTime(cTex.Trim());
                             }
                             catch
                             {

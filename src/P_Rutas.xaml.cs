@@ -32,15 +32,12 @@ namespace RepartosNet
         /// </summary>
         private void SetCargarZonas(int dzona, int hzona, Boolean check)
         {
-            List<Zonas> ListaZonas = new List<Zonas>();
-            Zonas zona = new Zonas();
             Util util = new Util();
 
             for (int i = dzona; i <= hzona; i++)
             {
                 String linea = "";
                 String Codigo = i.ToString("00");
-                String concepto =
                 util.OpenConceptos(GB.Direc + @"\zona.con", Codigo, 2, false, ref linea, false, "", true, false);
                 if (linea != String.Empty)
                 {
@@ -134,7 +131,7 @@ namespace RepartosNet
             filerutas.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
 
             int Nreg;
-            string NUEVO;
+            string dreparto;
             // An existing route with this code is edited in place, otherwise a new record is
             // added, so the code acts as the key.
             filerutas.Filter("codigo = " + clCodigoRuta.Text);
@@ -148,18 +145,18 @@ namespace RepartosNet
             }
             filerutas.set_Fields("codigo", clCodigoRuta.Text);
             filerutas.set_Fields("nombre", clNombreRuta.Text);
-            NUEVO = "";
+            dreparto = "";
             // Days are stored as one letter each in Monday-to-Sunday order, with X for Wednesday,
             // e.g. Monday, Wednesday and Friday give "LXV"; Cargar_Rutas decodes the same letters.
-            if (OptLunes.IsChecked == true) { NUEVO = NUEVO + "L"; };
-            if (OptMartes.IsChecked == true) { NUEVO = NUEVO + "M"; };
-            if (OptMiercoles.IsChecked == true) { NUEVO = NUEVO + "X"; };
-            if (OptJueves.IsChecked == true) { NUEVO = NUEVO + "J"; };
-            if (OptViernes.IsChecked == true) { NUEVO = NUEVO + "V"; };
-            if (OptSabado.IsChecked == true) { NUEVO = NUEVO + "S"; };
-            if (OptDomingo.IsChecked == true) { NUEVO = NUEVO + "D"; };
+            if (OptLunes.IsChecked == true) { dreparto = dreparto + "L"; };
+            if (OptMartes.IsChecked == true) { dreparto = dreparto + "M"; };
+            if (OptMiercoles.IsChecked == true) { dreparto = dreparto + "X"; };
+            if (OptJueves.IsChecked == true) { dreparto = dreparto + "J"; };
+            if (OptViernes.IsChecked == true) { dreparto = dreparto + "V"; };
+            if (OptSabado.IsChecked == true) { dreparto = dreparto + "S"; };
+            if (OptDomingo.IsChecked == true) { dreparto = dreparto + "D"; };
 
-            filerutas.set_Fields("dias reparto", NUEVO);
+            filerutas.set_Fields("dias reparto", dreparto);
 
             filerutas.Update();
 
@@ -238,8 +235,7 @@ namespace RepartosNet
         /// </summary>
         private void Cambiar_Boton(Button boton, Boolean estadoactivo)
         {
-            Button botonpar = boton as Button;
-            if (estadoactivo) { botonpar.Opacity = 1; botonpar.IsEnabled = true; } else { botonpar.Opacity = 0.50; botonpar.IsEnabled = false; }
+            if (estadoactivo) { boton.Opacity = 1; boton.IsEnabled = true; } else { boton.Opacity = 0.50; boton.IsEnabled = false; }
         }
 
         /// <summary>
@@ -305,16 +301,16 @@ namespace RepartosNet
 
             // Tabulaciones
 
-            int sw = 0, sl=0;
+            int tipo = 0, lgth=0;
             switch (textBox.Name)
             {
                 case "clCodigoRuta":
-                    // sl is the length passed to PantX for this field: 10 for the code and 50 for
+                    // lgth is the length passed to PantX for this field: 10 for the code and 50 for
                     // the name.
-                    sw = 0; sl = 10;
+                    tipo = 0; lgth = 10;
                     break;
                 case "clNombreRuta":
-                    sw = 0; sl = 50;
+                    tipo = 0; lgth = 50;
                     break;
                 default:
                     break;
@@ -345,8 +341,8 @@ namespace RepartosNet
                 // top-row digits.
                 String numero = new System.Windows.Input.KeyConverter().ConvertToString(e.Key).Replace("NumPad", "");
                 Lkutil t_tabulaciones = new Lkutil();
-                Boolean ejecable = t_tabulaciones.PantX(textBox, sw, sl, numero);
-                if (ejecable) { e.Handled = true; } else { return; }
+                Boolean bloquear = t_tabulaciones.PantX(textBox, tipo, lgth, numero);
+                if (bloquear) { e.Handled = true; } else { return; }
             }
         }
 

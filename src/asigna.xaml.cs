@@ -41,15 +41,15 @@ namespace RepartosNet
         private void Cl_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             TextBox txt = sender as TextBox;
-            int type = 0, lgth = 0;
+            int tipo = 0, lgth = 0;
             switch(txt.Name)
             {
-                case "Clfecha": type = 5; lgth = 8; break;
-                case "Clhora": type = 90; lgth = 8; break;
-                case "Clrepartidor": type = 0; lgth = 10; break;
-                case "Clzona": type = 0; lgth = 2; break;
-                case "Clcliente": type = 0; lgth = 10; break;
-                case "Clcomentario": type = 0; lgth = 90; break;
+                case "Clfecha": tipo = 5; lgth = 8; break;
+                case "Clhora": tipo = 90; lgth = 8; break;
+                case "Clrepartidor": tipo = 0; lgth = 10; break;
+                case "Clzona": tipo = 0; lgth = 2; break;
+                case "Clcliente": tipo = 0; lgth = 10; break;
+                case "Clcomentario": tipo = 0; lgth = 90; break;
             }
 
             int num = Mueve_Cursor(sender, e, "Clfecha", "Clcomentario");
@@ -76,8 +76,8 @@ namespace RepartosNet
                 Lkutil lkutil = new Lkutil();
                 // PantX returns true when the key must be swallowed. Setting Handled stops the
                 // TextBox from inserting it.
-                bool keyOK = lkutil.PantX(txt, type, lgth, KeyAsci);
-                if (keyOK)
+                bool bloquear = lkutil.PantX(txt, tipo, lgth, KeyAsci);
+                if (bloquear)
                 {
                     e.Handled = true;
                 }
@@ -204,7 +204,6 @@ namespace RepartosNet
             }
             if (Strings.InStr(txt.Name, "repartidor", Microsoft.VisualBasic.CompareMethod.Binary) > 0)
             {
-                LnKUtil12.Util12 NetVar = new();
                 NSFile fil = new();
                 fil.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                 fil.Filter("codigo = "+ text.Text);
@@ -226,7 +225,7 @@ namespace RepartosNet
         /// </summary>
         private void Botdfecha_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            DatePicker? combo = sender as DatePicker;
+            DatePicker combo = sender as DatePicker;
             // A cleared picker has no date to copy, and the box keeps what it holds.
             if (combo.SelectedDate == null) { return; }
             string fecha = combo.SelectedDate.ToString();
