@@ -1,10 +1,3 @@
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using Microsoft.VisualBasic.Logging;
-using FontAwesome.WPF;
-using System.Windows.Controls;
-using System.Windows;
-using MySql.Data.MySqlClient;
-using System.Data.Common;
 namespace RepartosNet
 {
     /// <summary>

@@ -1,15 +1,5 @@
 using Microsoft.Win32;
-using MySql.Data.MySqlClient;
-using MySqlX.XDevAPI.Relational;
-using RepartosNet;
 using System;
-using System.Data;
-using System.IO.Packaging;
-using System.Runtime.ExceptionServices;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Threading;
 
 namespace RepartosNet
 {
@@ -27,15 +17,14 @@ namespace RepartosNet
         /// </summary>
         private void ConfiguracionGeneral()
         {
-            NSGUTIL.Util UT = new NSGUTIL.Util();
+            NSGUTIL.Util util = new NSGUTIL.Util();
 
-            string dbconn = String.Empty;
             string direccion = null;
             string comunidad = null;
             string direccion_ex = null;
             string nombreempresa = null;      
-            short MIempresa = 0;
-            UT.LocalizaEMpresa(ref MIempresa, ref direccion, ref direccion_ex, ref comunidad, ref nombreempresa);
+            short empresa = 0;
+            util.LocalizaEMpresa(ref empresa, ref direccion, ref direccion_ex, ref comunidad, ref nombreempresa);
 
             GB.Direc = direccion;
             GB.Comun = comunidad;

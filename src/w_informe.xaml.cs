@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Data;
-using System.Data.Common;
-using Microsoft.VisualBasic;
 
 namespace RepartosNet
 {
@@ -49,10 +47,7 @@ namespace RepartosNet
                 {
 
                     NSNFileControL.NSFile afichero = new NSNFileControL.NSFile();
-                    var seeConn = afichero.OpenFile(GB.Direc + "\\" + fileToopen + GB.Comun + GB.DBformat, (GB.Direc));
-                    var util = new NSGUTIL.Util();
-
-                    int count = 0;
+                    afichero.OpenFile(GB.Direc + "\\" + fileToopen + GB.Comun + GB.DBformat, (GB.Direc));
                     string where = "proceso > '0'";
                     // When Filterdat is empty, no file records are read and GridInf keeps whatever
                     // rows it already shows.
@@ -61,7 +56,6 @@ namespace RepartosNet
                         foreach (string item in GBpr.Filterdat)
                         {
                             where += " and " + item;
-                            count++;
                         }
 
                         afichero.Filter(where);
@@ -81,28 +75,13 @@ namespace RepartosNet
                             datost.Columns.Add("fentrega");
                             datost.Columns.Add("transportista");
                             datost.Columns.Add("comentario");
-                            string cod = "", direc = "";
-                            int numline = 0;
                             while (!(afichero.Eof))
                             {
-                                bool procesar = true;
-                                cod = GBpr.imagenCerrados;
-                                direc = GBpr.procesosCerrados;
-                                numline++;
-                              
-                                procesar=true;
-
-
-                                if (procesar)
-                                {
-                                    string direccionCompleta = Strings.Trim(afichero.Fields["direccion"]) + "," + Strings.Trim(afichero.Fields["poblacion"]) + "," + Strings.Trim(afichero.Fields["provincia"]);
-                                    // Rows.Add is positional, so the value order must match the
-                                    // columns added above. The documento value joins tipo and
-                                    // documento with no separator.
-                                    datost.Rows.Add(afichero.Fields["cuenta cliente"], afichero.Fields["nombre cliente"],afichero.Fields["tipo"]+ afichero.Fields["documento"], afichero.Fields["fecha documento"],
-                                    afichero.Fields["fecha entrega"], afichero.Fields["transportista"],afichero.Fields["obs recibi"]);
-
-                                }
+                                // Rows.Add is positional, so the value order must match the
+                                // columns added above. The documento value joins tipo and
+                                // documento with no separator.
+                                datost.Rows.Add(afichero.Fields["cuenta cliente"], afichero.Fields["nombre cliente"],afichero.Fields["tipo"]+ afichero.Fields["documento"], afichero.Fields["fecha documento"],
+                                afichero.Fields["fecha entrega"], afichero.Fields["transportista"],afichero.Fields["obs recibi"]);
                                 afichero.MoveNext();
                             }
 
@@ -118,9 +97,8 @@ namespace RepartosNet
                 });
             });
         }
-        private void printDG(DataGrid dataGrid, string title)
+        private void printDG(DataGrid dtg, string title)
         {
-            var dtg = dataGrid;
             string header;
 
             // Esconder columnas que no se ven
@@ -247,9 +225,8 @@ namespace RepartosNet
         /// selection order. Each cell ends with a tab and each line with CRLF, e.g.
         /// "codigo\tnombre\t...\r\n". With nothing selected, only the header line is copied.
         /// </summary>
-        private void CopyGrid(DataGrid dataGrid, string title)
+        private void CopyGrid(DataGrid dtg, string title)
         {
-            var dtg = dataGrid;
             string ColCabecera ="";
             int NumCol = dtg.Columns.Count;
 
@@ -273,10 +250,10 @@ namespace RepartosNet
 
         private void Bot_Click(object sender, RoutedEventArgs e)
         {
-            Button handler = (Button)sender;
+            Button boton = (Button)sender;
             // Routing depends on the lowercased x:Name, so renaming BotCopy or Botprint in the
             // XAML stops its action.
-            switch (handler.Name.ToLower())
+            switch (boton.Name.ToLower())
             {
                
                
