@@ -25,7 +25,6 @@ namespace RepartosNet
                 trans.OpenFile(GB.Direc + "\\trans" + GB.Comun + ".nsd", GB.Direc);
                 repzo.OpenFile(GB.Direc + "\\repzo" + GB.Comun + ".nsd", GB.Direc);
 
-
                 // Each filter entry is ANDed onto the base condition, e.g. ["ruta = 5"] gives
                 // "proceso > '0' and ruta = 5".
                 string where = "proceso > '0'";
